@@ -1,0 +1,216 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Markup;
+
+namespace BatteryStudio
+{
+  public class RemoteScheduleDialog : Window, INotifyPropertyChanged, IComponentConnector
+  {
+    public StudioCtrl studioCtrl;
+    private DateTime startTime;
+    private DateTime endTime;
+    private int dutySeconds;
+    internal RemoteScheduleDialog self;
+    internal System.Windows.Controls.Grid mainGrid;
+    internal DateTimeBox startDateTimeBox;
+    internal DateTimeBox endDateTimeBox;
+    internal MaskTextBox dutyMaskTextBox;
+    internal System.Windows.Controls.Button startTimeRecButton;
+    internal System.Windows.Controls.Button stopTimeRecButton;
+    internal System.Windows.Controls.Button exitButton;
+    private bool _contentLoaded;
+
+    public event RemoteScheduleDialog.infoevent requestSendEvent;
+
+    public event OpenPromptDialogEvent openPromptDialogEvent;
+
+    public RemoteScheduleDialog() => this.InitializeComponent();
+
+    private DataFrame ReqStartScheduleRecordFrame(
+      DateTime startDateTime,
+      DateTime endDateTime,
+      int interval)
+    {
+      ParaInfo[] para = new ParaInfo[14];
+      para[0].Value = (short) 16;
+      para[0].ByteNum = (byte) 1;
+      para[1].Value = (short) startDateTime.Year;
+      para[1].ByteNum = (byte) 2;
+      para[2].Value = (short) startDateTime.Month;
+      para[2].ByteNum = (byte) 1;
+      para[3].Value = (short) startDateTime.Day;
+      para[3].ByteNum = (byte) 1;
+      para[4].Value = (short) startDateTime.Hour;
+      para[4].ByteNum = (byte) 1;
+      para[5].Value = (short) startDateTime.Minute;
+      para[5].ByteNum = (byte) 1;
+      para[6].Value = (short) startDateTime.Second;
+      para[6].ByteNum = (byte) 1;
+      para[7].Value = (short) endDateTime.Year;
+      para[7].ByteNum = (byte) 2;
+      para[8].Value = (short) endDateTime.Month;
+      para[8].ByteNum = (byte) 1;
+      para[9].Value = (short) endDateTime.Day;
+      para[9].ByteNum = (byte) 1;
+      para[10].Value = (short) endDateTime.Hour;
+      para[10].ByteNum = (byte) 1;
+      para[11].Value = (short) endDateTime.Minute;
+      para[11].ByteNum = (byte) 1;
+      para[12].Value = (short) endDateTime.Second;
+      para[12].ByteNum = (byte) 1;
+      para[13].Value = (short) interval;
+      para[13].ByteNum = (byte) 2;
+      return new DataFrame(this.studioCtrl.RemoteProtocolVer, this.studioCtrl.ProtocolCmd.CID2_ScheduleRecord, para)
+      {
+        Comment = $"{Application.Current.Resources[(object) "CSStart"]}{Application.Current.Resources[(object) "CSTimingRecord"]}"
+      };
+    }
+
+    private DataFrame ReqStopScheduleRecordFrame()
+    {
+      ParaInfo[] para = new ParaInfo[1]
+      {
+        new ParaInfo { ByteNum = (byte) 1, Value = (short) 31 }
+      };
+      return new DataFrame(this.studioCtrl.RemoteProtocolVer, this.studioCtrl.ProtocolCmd.CID2_ScheduleRecord, para)
+      {
+        Comment = $"{Application.Current.Resources[(object) "CSStop"]}{Application.Current.Resources[(object) "CSTimingRecord"]}"
+      };
+    }
+
+    private void Window_Loaded(object sender, RoutedEventArgs e)
+    {
+      this.mainGrid.DataContext = this.studioCtrl;
+      this.StartTime = DateTime.Now;
+      this.EndTime = this.StartTime.AddDays(1.0);
+      this.DutySeconds = 10;
+    }
+
+    private void startTimeRecButton_Click(object sender, RoutedEventArgs e)
+    {
+      string text = string.Empty;
+      if (this.StartTime >= this.EndTime)
+        text = Application.Current.Resources[(object) "CSTimePrompt"] as string;
+      if (this.DutySeconds <= 0)
+        text = $"{text}\n{Application.Current.Resources[(object) "CSIntervalPrompt"]}";
+      if (text == string.Empty)
+      {
+        DataFrame frame = this.ReqStartScheduleRecordFrame(this.StartTime, this.EndTime, this.DutySeconds);
+        this.requestSendEvent(this, new RequestSendEventArgs(frame));
+        this.openPromptDialogEvent(frame.Comment);
+      }
+      else
+      {
+        MessageBox.Show(text, Application.Current.Resources[(object) "CSDataError"] as string, MessageBoxButton.OK, MessageBoxImage.Hand);
+      }
+    }
+
+    private void stopTimeRecButton_Click(object sender, RoutedEventArgs e)
+    {
+      DataFrame frame = this.ReqStopScheduleRecordFrame();
+      this.requestSendEvent(this, new RequestSendEventArgs(frame));
+      this.openPromptDialogEvent(frame.Comment);
+    }
+
+    private void exitButton_Click(object sender, RoutedEventArgs e) => this.Close();
+
+    public event PropertyChangedEventHandler PropertyChanged;
+
+    public void OnPropertyChanged(PropertyChangedEventArgs e)
+    {
+      if (this.PropertyChanged == null)
+        return;
+      this.PropertyChanged(this, e);
+    }
+
+    public DateTime StartTime
+    {
+      get => this.startTime;
+      set
+      {
+        this.startTime = value;
+        this.OnPropertyChanged(new PropertyChangedEventArgs(nameof (StartTime)));
+      }
+    }
+
+    public DateTime EndTime
+    {
+      get => this.endTime;
+      set
+      {
+        this.endTime = value;
+        this.OnPropertyChanged(new PropertyChangedEventArgs(nameof (EndTime)));
+      }
+    }
+
+    public int DutySeconds
+    {
+      get => this.dutySeconds;
+      set
+      {
+        this.dutySeconds = value;
+        this.OnPropertyChanged(new PropertyChangedEventArgs(nameof (DutySeconds)));
+      }
+    }
+
+    [DebuggerNonUserCode]
+    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    public void InitializeComponent()
+    {
+      if (this._contentLoaded)
+        return;
+      this._contentLoaded = true;
+      Application.LoadComponent(this, new Uri("/BatteryStudio;component/remotescheduledialog.xaml", UriKind.Relative));
+    }
+
+    [DebuggerNonUserCode]
+    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    internal Delegate _CreateDelegate(Type delegateType, string handler) => Delegate.CreateDelegate(delegateType, this, handler);
+
+    [DebuggerNonUserCode]
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    void IComponentConnector.Connect(int connectionId, object target)
+    {
+      switch (connectionId)
+      {
+        case 1:
+          this.self = (RemoteScheduleDialog) target;
+          this.self.Loaded += new RoutedEventHandler(this.Window_Loaded);
+          break;
+        case 2:
+          this.mainGrid = (System.Windows.Controls.Grid) target;
+          break;
+        case 3:
+          this.startDateTimeBox = (DateTimeBox) target;
+          break;
+        case 4:
+          this.endDateTimeBox = (DateTimeBox) target;
+          break;
+        case 5:
+          this.dutyMaskTextBox = (MaskTextBox) target;
+          break;
+        case 6:
+          this.startTimeRecButton = (System.Windows.Controls.Button) target;
+          this.startTimeRecButton.Click += new RoutedEventHandler(this.startTimeRecButton_Click);
+          break;
+        case 7:
+          this.stopTimeRecButton = (System.Windows.Controls.Button) target;
+          this.stopTimeRecButton.Click += new RoutedEventHandler(this.stopTimeRecButton_Click);
+          break;
+        case 8:
+          this.exitButton = (System.Windows.Controls.Button) target;
+          this.exitButton.Click += new RoutedEventHandler(this.exitButton_Click);
+          break;
+        default:
+          this._contentLoaded = true;
+          break;
+      }
+    }
+
+    public delegate void infoevent(object sender, RequestSendEventArgs e);
+  }
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Windows;
+
+namespace BatteryStudio
+{
+    public static class Util
+    {
+        [DllImport("kernel32.dll")]
+        [System.Security.SuppressUnmanagedCodeSecurity]
+        private static extern Boolean QueryPerformanceCounter(out long lpPerformanceCount);
+        [DllImport("Kernel32.dll", SetLastError = true)]
+        private static extern bool QueryPerformanceFrequency(out long frequency);
+        [DllImport("Kernel32.dll")]
+        private static extern UIntPtr SetThreadAffinityMask(IntPtr hThread, UIntPtr dwThreadAffinityMask);
+        [DllImport("Kernel32.dll")]
+        private static extern IntPtr GetCurrentThread();
+        public static Int64 QuerySystemTime()
+        {
+            IntPtr oldMask = GetCurrentThread();
+            UIntPtr previousMask = SetThreadAffinityMask(oldMask, (UIntPtr)0);
+
+            Int64 freq = 0;
+            QueryPerformanceFrequency(out freq);
+
+            Int64 curTime = 0;
+            QueryPerformanceCounter(out curTime);
+            curTime = curTime * 1000000 / freq;
+
+            SetThreadAffinityMask(oldMask, previousMask);
+
+            return curTime;
+        }
+        public static void SetThreadCpu(uint cpuIndex)
+        {
+            SetThreadAffinityMask(GetCurrentThread(), (UIntPtr)cpuIndex);
+        }
+    }
+}
