@@ -5,21 +5,6 @@ using System.Text;
 using System.Windows;
 
 namespace BatteryStudio {
-    public enum ASCIIModeEnum {//不同单片机设备的特殊命令
-        /// <summary>
-        /// 正常模式
-        /// </summary>
-        None,
-        /// <summary>
-        /// 厂家自定义
-        /// </summary>
-        Self,
-        /// <summary>
-        /// 兼容1.4规约
-        /// </summary>
-        Normal2_0New
-    }
-
     public class CID1Class {
         public const byte CID1 = 0x46;//正常
         public const byte CID1_2_0New = 0x4A;//兼容1.4规约

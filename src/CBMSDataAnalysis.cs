@@ -8,7 +8,6 @@ using System.Text;
 using LiveCharts;
 using LiveCharts.Configurations;
 using LiveCharts.Geared;
-using LiveCharts.Helpers;
 using LiveCharts.Wpf;
 using LiveCharts.Defaults;
 using System.Windows;

@@ -1,4 +1,3 @@
-using BatteryStudio.Config;
 using Microsoft.Win32;
 using System;
 using System.Windows;

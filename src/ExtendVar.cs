@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Postman.Resources;
 using System.Data;
 using System.Linq;
 using System.Text;

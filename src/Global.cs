@@ -75,19 +75,6 @@ namespace BatteryStudio
     }
 
     /// <summary>
-    /// CS协议类型
-    /// </summary>
-    public enum CSDefineType
-    {
-        headSign,       //帧头标识
-        modeText,       //模式说明
-        partID,         //机型对应标记
-        contentLength,  //协议字节数
-        content,        //协议内容   
-        reservedBit     //预留位
-    }
-
-    /// <summary>
     /// 委托事件
     /// </summary>
     public delegate void infoevent(object sender, RequestSendEventArgs e);

@@ -1,0 +1,30 @@
+using System;
+using System.Windows;
+
+namespace BatteryStudio
+{
+    /// <summary>
+    /// App.xaml 的交互逻辑
+    /// </summary>
+    public partial class App : Application
+    {
+        /// <summary>
+        /// 界面语言，未设置时为en-US
+        /// </summary>
+        public static string Language
+        {
+            get
+            {
+                string language = BatteryStudio.Properties.Settings.Default.Language;
+                return string.IsNullOrEmpty(language) ? "en-US" : language;
+            }
+        }
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            // 加载语言资源
+            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/BatteryStudio;component/Language/" + Language + ".xaml") });
+            base.OnStartup(e);
+        }
+    }
+}
