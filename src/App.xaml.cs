@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows;
 
 namespace BatteryStudio
@@ -24,6 +25,11 @@ namespace BatteryStudio
         {
             // 加载语言资源
             Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/BatteryStudio;component/Language/" + Language + ".xaml") });
+            // 读取登录密码
+            string userSetting = CommonFun.DefaultBaseDirectory + @"\userSetting.dat";
+            if (File.Exists(userSetting))
+                CommonFun.loginManageModel = CommonFun.Load<LoginManage>(userSetting);
+            CommProvider.InitialDefineList();
             base.OnStartup(e);
         }
     }

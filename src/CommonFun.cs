@@ -1,4 +1,6 @@
+using System;
 using System.ComponentModel;
+using System.IO;
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -7,6 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media.Animation;
+using System.Xml.Serialization;
 
 namespace BatteryStudio
 {
@@ -46,6 +49,52 @@ namespace BatteryStudio
     /// </summary>
     class CommonFun
     {
+        /// <summary>
+        /// 程序所在目录
+        /// </summary>
+        public static string DefaultBaseDirectory = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/');
+
+        /// <summary>
+        /// 登录密码，启动时由userSetting.dat读取
+        /// </summary>
+        public static LoginManage loginManageModel = new LoginManage();
+
+        /// <summary>
+        /// 由文本生成六位数字密码
+        /// </summary>
+        public static string BaseSNToPsw(string text)
+        {
+            uint hash = 2166136261;
+            foreach (char ch in text)
+            {
+                hash ^= ch;
+                hash *= 16777619;
+            }
+            return (hash % 1000000).ToString("D6");
+        }
+
+        /// <summary>
+        /// 以XML保存对象
+        /// </summary>
+        public static void Save<T>(T obj, string fileName)
+        {
+            using (FileStream fs = new FileStream(fileName, FileMode.Create))
+            {
+                new XmlSerializer(typeof(T)).Serialize(fs, obj);
+            }
+        }
+
+        /// <summary>
+        /// 读取Save保存的对象
+        /// </summary>
+        public static T Load<T>(string fileName)
+        {
+            using (FileStream fs = new FileStream(fileName, FileMode.Open))
+            {
+                return (T)new XmlSerializer(typeof(T)).Deserialize(fs);
+            }
+        }
+
         /// <summary>
         /// 判断控件的数据是否有误
         /// </summary>

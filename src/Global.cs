@@ -80,6 +80,11 @@ namespace BatteryStudio
     public delegate void infoevent(object sender, RequestSendEventArgs e);
 
     /// <summary>
+    /// 打开提示对话框
+    /// </summary>
+    public delegate void OpenPromptDialogEvent(string typeMsg, System.Windows.Window owner = null, bool showResult = true);
+
+    /// <summary>
     /// 通讯驱动
     /// </summary>
     public enum CommunDriver

@@ -10,20 +10,13 @@ using System.Xml;
 
 namespace BatteryStudio
 {
-  public class ParaManageDialog : Window, IComponentConnector
+  public partial class ParaManageDialog : Window, IComponentConnector
   {
     public string paraSource;
     public StudioCtrl studioCtrl;
     public List<ParaIntVar> intParaList;
     public List<ParaBitVar> bitParaList;
     public List<ParaIntVar> bitParaGroupList;
-    internal System.Windows.Controls.Grid mainGrid;
-    internal System.Windows.Controls.DataGrid intParaDataGrid;
-    internal System.Windows.Controls.DataGrid bitParaDataGrid;
-    internal System.Windows.Controls.Button saveParaButton;
-    internal System.Windows.Controls.Button downloadAllParaButton;
-    internal System.Windows.Controls.Button exitButton;
-    private bool _contentLoaded;
 
     public event ParaManageDialog.infoevent requestSendEvent;
 
@@ -269,67 +262,6 @@ namespace BatteryStudio
       doc.InsertAfter(element1, doc.LastChild);
       doc.InsertBefore(declaration, element1);
       doc.Save(fileName);
-    }
-
-    [DebuggerNonUserCode]
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    public void InitializeComponent()
-    {
-      if (this._contentLoaded)
-        return;
-      this._contentLoaded = true;
-      Application.LoadComponent(this, new Uri("/BatteryStudio;component/paramanagedialog.xaml", UriKind.Relative));
-    }
-
-    [DebuggerNonUserCode]
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    internal Delegate _CreateDelegate(Type delegateType, string handler) => Delegate.CreateDelegate(delegateType, this, handler);
-
-    [DebuggerNonUserCode]
-    [EditorBrowsable(EditorBrowsableState.Never)]
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    void IComponentConnector.Connect(int connectionId, object target)
-    {
-      switch (connectionId)
-      {
-        case 1:
-          ((FrameworkElement) target).Loaded += new RoutedEventHandler(this.Window_Loaded);
-          break;
-        case 2:
-          ((CommandBinding) target).Executed += new ExecutedRoutedEventHandler(this.SendOnePara_Executed);
-          ((CommandBinding) target).CanExecute += new CanExecuteRoutedEventHandler(this.SendOnePara_CanExecute);
-          break;
-        case 3:
-          ((CommandBinding) target).Executed += new ExecutedRoutedEventHandler(this.DownLoadAllParams_Excecuted);
-          ((CommandBinding) target).CanExecute += new CanExecuteRoutedEventHandler(this.DownLoadAllParams_CanExcecute);
-          break;
-        case 4:
-          ((CommandBinding) target).Executed += new ExecutedRoutedEventHandler(this.SaveParamFile_Excecuted);
-          ((CommandBinding) target).CanExecute += new CanExecuteRoutedEventHandler(this.SaveParamFile_CanExcecute);
-          break;
-        case 5:
-          this.mainGrid = (System.Windows.Controls.Grid) target;
-          break;
-        case 6:
-          this.intParaDataGrid = (System.Windows.Controls.DataGrid) target;
-          break;
-        case 7:
-          this.bitParaDataGrid = (System.Windows.Controls.DataGrid) target;
-          break;
-        case 8:
-          this.saveParaButton = (System.Windows.Controls.Button) target;
-          break;
-        case 9:
-          this.downloadAllParaButton = (System.Windows.Controls.Button) target;
-          break;
-        case 10:
-          this.exitButton = (System.Windows.Controls.Button) target;
-          this.exitButton.Click += new RoutedEventHandler(this.exitButton_Click);
-          break;
-        default:
-          this._contentLoaded = true;
-          break;
-      }
     }
 
     public delegate void infoevent(object sender, RequestSendEventArgs e);

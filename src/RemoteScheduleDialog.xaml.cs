@@ -7,21 +7,12 @@ using System.Windows.Markup;
 
 namespace BatteryStudio
 {
-  public class RemoteScheduleDialog : Window, INotifyPropertyChanged, IComponentConnector
+  public partial class RemoteScheduleDialog : Window, INotifyPropertyChanged, IComponentConnector
   {
     public StudioCtrl studioCtrl;
     private DateTime startTime;
     private DateTime endTime;
     private int dutySeconds;
-    internal RemoteScheduleDialog self;
-    internal System.Windows.Controls.Grid mainGrid;
-    internal DateTimeBox startDateTimeBox;
-    internal DateTimeBox endDateTimeBox;
-    internal MaskTextBox dutyMaskTextBox;
-    internal System.Windows.Controls.Button startTimeRecButton;
-    internal System.Windows.Controls.Button stopTimeRecButton;
-    internal System.Windows.Controls.Button exitButton;
-    private bool _contentLoaded;
 
     public event RemoteScheduleDialog.infoevent requestSendEvent;
 
@@ -153,61 +144,6 @@ namespace BatteryStudio
       {
         this.dutySeconds = value;
         this.OnPropertyChanged(new PropertyChangedEventArgs(nameof (DutySeconds)));
-      }
-    }
-
-    [DebuggerNonUserCode]
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    public void InitializeComponent()
-    {
-      if (this._contentLoaded)
-        return;
-      this._contentLoaded = true;
-      Application.LoadComponent(this, new Uri("/BatteryStudio;component/remotescheduledialog.xaml", UriKind.Relative));
-    }
-
-    [DebuggerNonUserCode]
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    internal Delegate _CreateDelegate(Type delegateType, string handler) => Delegate.CreateDelegate(delegateType, this, handler);
-
-    [DebuggerNonUserCode]
-    [EditorBrowsable(EditorBrowsableState.Never)]
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    void IComponentConnector.Connect(int connectionId, object target)
-    {
-      switch (connectionId)
-      {
-        case 1:
-          this.self = (RemoteScheduleDialog) target;
-          this.self.Loaded += new RoutedEventHandler(this.Window_Loaded);
-          break;
-        case 2:
-          this.mainGrid = (System.Windows.Controls.Grid) target;
-          break;
-        case 3:
-          this.startDateTimeBox = (DateTimeBox) target;
-          break;
-        case 4:
-          this.endDateTimeBox = (DateTimeBox) target;
-          break;
-        case 5:
-          this.dutyMaskTextBox = (MaskTextBox) target;
-          break;
-        case 6:
-          this.startTimeRecButton = (System.Windows.Controls.Button) target;
-          this.startTimeRecButton.Click += new RoutedEventHandler(this.startTimeRecButton_Click);
-          break;
-        case 7:
-          this.stopTimeRecButton = (System.Windows.Controls.Button) target;
-          this.stopTimeRecButton.Click += new RoutedEventHandler(this.stopTimeRecButton_Click);
-          break;
-        case 8:
-          this.exitButton = (System.Windows.Controls.Button) target;
-          this.exitButton.Click += new RoutedEventHandler(this.exitButton_Click);
-          break;
-        default:
-          this._contentLoaded = true;
-          break;
       }
     }
 
