@@ -192,7 +192,36 @@ namespace BatteryStudio {
         }
         
         private void OkButton_Click(object sender, RoutedEventArgs e) {
-            DialogResult = true;
+            try {
+                Settings settings = Settings.Default;
+                settings.FactoryCheckMode = factoryCheckModeCheckBox.IsChecked == true;
+                settings.FactoryMode = FactoryModeCheckBox.IsChecked == true;
+                settings.AutoStartFactory = AutoFactoryCheckBox.IsChecked == true;
+                
+                settings.FactoryCellVEnable = CellVCheckBox.IsChecked == true;
+                settings.FactoryCellVPackAddress = Convert.ToInt32(cellVaddressTxb.Text);
+                settings.FactoryCellVBaudRate = Convert.ToInt32(cellVbaudrateComboBox.SelectedItem);
+                settings.FactoryCellVPortName = Convert.ToString(cellVportComboBox.SelectedItem);
+                
+                settings.FactoryLoad1Enable = loadCheckBox1.IsChecked == true;
+                settings.FactoryLoad1Current = Convert.ToInt32(loadcurrertTxb1.Text);
+                settings.FactoryLoad1WaitTime = Convert.ToInt32(loadwaitTxb1.Text);
+                settings.FactoryLoad1Address = Convert.ToInt32(loadaddressTxb1.Text);
+                settings.FactoryLoad1BaudRate = Convert.ToInt32(loadbaudrateComboBox1.SelectedItem);
+                settings.FactoryLoad1PortName = Convert.ToString(loadportComboBox1.SelectedItem);
+                
+                settings.FactoryLoad2Enable = loadCheckBox2.IsChecked == true;
+                settings.FactoryLoad2Current = Convert.ToInt32(loadcurrertTxb2.Text);
+                settings.FactoryLoad2WaitTime = Convert.ToInt32(loadwaitTxb2.Text);
+                settings.FactoryLoad2Address = Convert.ToInt32(loadaddressTxb2.Text);
+                settings.FactoryLoad2BaudRate = Convert.ToInt32(loadbaudrateComboBox2.SelectedItem);
+                settings.FactoryLoad2PortName = Convert.ToString(loadportComboBox2.SelectedItem);
+                
+                settings.Save();
+                DialogResult = true;
+            } catch (Exception ex) {
+                MessageBox.Show(this, ex.Message, (string)Application.Current.Resources["CSPrompt"], MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
         
         private void cancellButton_Click(object sender, RoutedEventArgs e) {

@@ -54,7 +54,15 @@ namespace BatteryStudio
 
         private void saveButton_Click(object sender, RoutedEventArgs e)
         {
-
+            //保存日志
+            System.Data.DataTable dt = new System.Data.DataTable();
+            dt.Columns.Add("ReqInfoText");
+            dt.Columns.Add("RequestText");
+            dt.Columns.Add("ResponseText");
+            dt.Columns.Add("AckInfoText");
+            foreach (CommunicationRecord record in recordframeList)
+                dt.Rows.Add(record.ReqInfoText, record.RequestText, record.ResponseText, record.AckInfoText);
+            CSVFileHelper.SaveFileCSV("FrameRecord", dt);
         }
     }
 

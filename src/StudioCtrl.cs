@@ -342,14 +342,22 @@ namespace BatteryStudio
         #region 链路与报文交换
 
         /// <summary>
-        /// 按设置打开串口并开始扫描
+        /// 按设置打开串口
         /// </summary>
         public void OpenLink()
         {
             port = new SerialPort(Settings.Default.PortName, Settings.Default.BaudRate, Settings.Default.Parity, Settings.Default.DataBits, Settings.Default.StopBits);
             port.Open();
             LinkOn = true;
-            scanTimer = new Timer(_ => ScanPacks(), null, 0, FreshDuty * 1000);
+        }
+
+        /// <summary>
+        /// 每FreshDuty秒扫描一次遥测
+        /// </summary>
+        public void StartScan()
+        {
+            if (scanTimer == null)
+                scanTimer = new Timer(_ => ScanPacks(), null, 0, FreshDuty * 1000);
         }
 
         public void CloseLink()
@@ -357,6 +365,7 @@ namespace BatteryStudio
             LinkOn = false;
             if (scanTimer != null)
                 scanTimer.Dispose();
+            scanTimer = null;
             if (port != null)
                 port.Close();
         }
