@@ -3,6 +3,7 @@ using Xunit;
 
 namespace BatteryStudio.Tests
 {
+    [Collection("Link")]
     public class ExchangeTests
     {
         private static ASCIIDataFrame Frame(byte cid2, params ParaInfo[] paras)
