@@ -18,7 +18,7 @@ namespace BatteryStudio
         {
             InitializeComponent();
             this.DataContext = dataAnalysis;
-            // Selects the first range item, whose Tag is 0.
+            // Selects the first range item, whose Tag is -1 (all rows).
             DataRangeC.SelectedIndex = 0;
         }
 
@@ -59,7 +59,7 @@ namespace BatteryStudio
             {
                 LineSeries.Title = DataTypeC.SelectedItem.ToString();
                 Y.Title = DataTypeC.SelectedItem.ToString();
-                // SelectedValue is the item's Tag string, e.g. "1000" becomes 1000; 0 is the whole
+                // SelectedValue is the item's Tag string, e.g. "1000" becomes 1000; -1 is the whole
                 // set.
                 dataAnalysis.UpdateDataChartByType(Convert.ToInt32(DataRangeC.SelectedValue), DataTypeC.SelectedItem.ToString());
             }

@@ -115,10 +115,12 @@ namespace BatteryStudio
                 // This runs after the try/catch, so recording is switched on even when creating
                 // the files failed.
                 studioCtrl.DigitReocrding = true;
+                startStopButton.Content = Application.Current.Resources["CSStop"];
             }
             else
             {
                 studioCtrl.DigitReocrding = false;
+                startStopButton.Content = Application.Current.Resources["CSStart"];
             }
         }
 
