@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
@@ -71,6 +73,49 @@ namespace BatteryStudio
                 hash *= 16777619;
             }
             return (hash % 1000000).ToString("D6");
+        }
+
+        /// <summary>
+        /// 设置或清除文件夹的隐藏属性
+        /// </summary>
+        public static void SetHiddenAttribude(string dir, bool hidden)
+        {
+            DirectoryInfo di = new DirectoryInfo(dir);
+            di.Attributes = hidden ? di.Attributes | FileAttributes.Hidden : di.Attributes & ~FileAttributes.Hidden;
+        }
+
+        /// <summary>
+        /// 向协议服务器查询协议列表（每行：料号,协议名,版本）；服务器无法连接时为空表
+        /// </summary>
+        public static List<ProtocolClass> GetRemoteProtocol(int commun)
+        {
+            List<ProtocolClass> received = null;
+            ManualResetEventSlim done = new ManualResetEventSlim();
+            ZG.NetWork.NetWorkClass client = ZG.NetWork.NetWorkFactory.CreateNetWork(ZG.NetWork.NetWorkType.ZGIOTService, Properties.Settings.Default.RemoteIP, Properties.Settings.Default.RemoteProtocolPort, 1024 * 1024, true);
+            client.NetWorkEventHandler += (sender, e) =>
+            {
+                ZG.NetWork.NetWorkEvent ev = e as ZG.NetWork.NetWorkEvent;
+                if (ev == null || ev.eventType != ZG.NetWork.NetWorkEventType.RecvData)
+                    return;
+                ProtocolCommClass pcc = CommProvider.HandleAskReplay(ev.commBuffer);
+                if (pcc.flagType != (byte)QuestionType.CheckProtocol)
+                    return;
+                List<ProtocolClass> list = new List<ProtocolClass>();
+                foreach (string line in Encoding.UTF8.GetString(pcc.content.ToArray()).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    string[] fields = line.Split(',');
+                    list.Add(new ProtocolClass(fields[0], fields[1], list.Count, ((CommunDriver)commun).ToString(), Convert.ToInt32(fields[2])));
+                }
+                received = list;
+                done.Set();
+            };
+            if (client.Run() == null)
+            {
+                client.Send(CommProvider.GetSingleText((byte)QuestionType.CheckProtocol, string.Empty, new List<byte> { (byte)commun }).ToArray(), "CheckProtocol");
+                done.Wait(Properties.Settings.Default.CommOverTime * 1000);
+            }
+            client.Dispose();
+            return received ?? new List<ProtocolClass>();
         }
 
         /// <summary>

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Data.Odbc;
 using System.IO;
+using System.Linq;
 using System.IO.Ports;
 using System.Windows;
 using BatteryStudio.Properties;
@@ -33,6 +36,7 @@ namespace BatteryStudio
         private ASCIIDataFrame promptFrame;
         private bool promptShowResult;
         private ASCIIDataFrame readParaFrame;
+        private Action afterParaRead;
         private ExtendInfoWindow extendInfoWindow;
 
         public MainWindow()
@@ -128,6 +132,74 @@ namespace BatteryStudio
                 studioCtrl.CurDispPackIndex = (byte)item.ItemID;
         }
 
+        /// <summary>
+        /// 协议文件路径：ProtocolManage\协议名\协议名-语言.xml（RTU为协议名.dat）
+        /// </summary>
+        private static string ProtocolPath(string protocolName, CommunDriver driver)
+        {
+            return Path.Combine(CommonFun.DefaultBaseDirectory + "\\ProtocolManage", protocolName, protocolName + (driver == CommunDriver.RTU ? ".dat" : "-" + App.Language + ".xml"));
+        }
+
+        private void ProtocolManage_Click(object sender, RoutedEventArgs e)
+        {
+            ProtocolDT window = new ProtocolDT { Owner = this };
+            window.LoadProtocolAction = LoadProtocolFile;
+            window.Show();
+        }
+
+        private void SelectProtocol_Click(object sender, RoutedEventArgs e)
+        {
+            List<ProtocolClass> list;
+            try
+            {
+                list = AccessHelper.Adapter(AccessHelper.protocolMdbConn, "select * from ProtocolTable;", new OdbcParameter[0]).Rows.Cast<DataRow>().Select(dr => new ProtocolClass(dr)).ToList();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, ex.Message, (string)Application.Current.Resources["CSError"], MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+            SelectProtocolWindow window = new SelectProtocolWindow(list, (int)CurrentCommunDriver, studioCtrl.ParaModualName, studioCtrl.Administor, studioCtrl.ProtocolLoaded, Settings.Default.FactoryMode) { Owner = this };
+            if (window.ShowDialog() != true)
+                return;
+            if (window.selectIndex == 0)
+                LoadProtocolFile(Settings.Default.ProtocolFileName);
+            else if (window.selectIndex == 1)
+            {
+                CurrentCommunDriver = window.selectPC.CommunDriver;
+                LoadProtocolFile(ProtocolPath(window.selectPC.ProtocolName, CurrentCommunDriver));
+            }
+            else if (window.selectIndex == 2 && (studioCtrl.LinkOn || OpenLink()))
+            {
+                // 按设备上报的模组名加载协议
+                ReadAllParameters(() =>
+                {
+                    ProtocolClass pc = list.FirstOrDefault(p => p.ModualName == studioCtrl.ParaModualName);
+                    if (pc == null)
+                    {
+                        MessageBox.Show(this, (string)Application.Current.Resources["UISelectPartNumber"], (string)Application.Current.Resources["CSPrompt"], MessageBoxButton.OK, MessageBoxImage.Information);
+                        return;
+                    }
+                    CurrentCommunDriver = pc.CommunDriver;
+                    LoadProtocolFile(ProtocolPath(pc.ProtocolName, CurrentCommunDriver));
+                });
+            }
+        }
+
+        private void DownloadProtocol_Click(object sender, RoutedEventArgs e)
+        {
+            ProtocolTransferWindow window = new ProtocolTransferWindow(CurrentCommunDriver) { Owner = this, ModualType = studioCtrl.ParaModualName };
+            ProtocolClass remote = RemoteProtocolList.Find(p => p.ModualName == studioCtrl.ParaModualName);
+            if (remote != null)
+                window.protocolVersion = remote.ProtocolVersion;
+            window.ShowDialog();
+            if (window.IsSuccess)
+            {
+                CurrentCommunDriver = window.communDriver;
+                LoadProtocolFile(ProtocolPath(window.protocolName, CurrentCommunDriver));
+            }
+        }
+
         #endregion
 
         #region 请求与提示
@@ -166,7 +238,7 @@ namespace BatteryStudio
             {
                 readParaFrame = null;
                 if (reply != null)
-                    Dispatcher.BeginInvoke(new Action(ShowParaManageDialog));
+                    Dispatcher.BeginInvoke(afterParaRead);
             }
             if (request != promptFrame || progressDialog == null)
                 return;
@@ -191,11 +263,18 @@ namespace BatteryStudio
         /// </summary>
         private void Parameters_Click(object sender, RoutedEventArgs e)
         {
-            if (!studioCtrl.LinkOn)
-            {
+            if (studioCtrl.LinkOn)
+                ReadAllParameters(ShowParaManageDialog);
+            else
                 ShowParaManageDialog();
-                return;
-            }
+        }
+
+        /// <summary>
+        /// 读取当前电池包的全部参数，成功后执行then
+        /// </summary>
+        private void ReadAllParameters(Action then)
+        {
+            afterParaRead = then;
             readParaFrame = new DataFrame(studioCtrl.RemoteProtocolVer, studioCtrl.ProtocolCmd.CID2_GetAllParas, new ParaInfo { ByteNum = 1, Value = studioCtrl.CurDispPackIndex })
             {
                 Comment = $"{Application.Current.Resources["CSAcquire"]}{Application.Current.Resources["CSAll"]}{Application.Current.Resources["CSParameters"]}(Pack#{studioCtrl.CurDispPackIndex})"

@@ -509,13 +509,18 @@ namespace BatteryStudio
         }
 
         /// <summary>
-        /// 应答格式同设置全部参数：Pack、7个参数、其余参数数及参数、开关组数及组值、10字节模组名
+        /// 应答格式同设置全部参数：Pack、7个参数、其余参数数及参数、开关组数及组值、10字节模组名。
+        /// 模组名取自最后10字节，未加载协议时也能读到
         /// </summary>
         private void HandleAllParas(ASCIIDataFrame reply)
         {
+            ParaModualName = reply.GetStringData(reply.INFO.Count - 10, 10).Trim();
             int pos = 1;
             for (int i = 0; i < 7; i++, pos += 2)
-                IntParaList[i].ConvertFill(reply.GetIntData(pos, 2), CP_ParaTmprType);
+            {
+                if (i < IntParaList.Count)
+                    IntParaList[i].ConvertFill(reply.GetIntData(pos, 2), CP_ParaTmprType);
+            }
             int more = reply.INFO[pos++];
             for (int i = 7; i < 7 + more; i++, pos += 2)
             {
@@ -528,7 +533,6 @@ namespace BatteryStudio
                 if (i < BitParaGroupList.Count)
                     BitParaGroupList[i].GroupData = reply.INFO[pos];
             }
-            ParaModualName = reply.GetStringData(pos, 10).Trim();
             ParamLoaded = true;
         }
 

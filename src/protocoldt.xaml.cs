@@ -25,6 +25,8 @@ namespace BatteryStudio
         public ProtocolDT()
         {
             InitializeComponent();
+            communDriverCombo.ItemsSource = Enum.GetValues(typeof(CommunDriver));
+            communDriverCombo.SelectedIndex = 0;
             LoadProtocolDataBase();
         }
 
