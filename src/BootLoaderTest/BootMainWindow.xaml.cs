@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using BatteryStudio;
 
 
 namespace BootLoaderTest

@@ -1,6 +1,7 @@
 // Stand-in for the BMS device: answers the ASCII requests of BatteryStudio, keeps what set
 // requests write and returns it to the matching reads, makes up telemetry and extended-info
-// values, and answers Modbus RTU reads as an electronic load. Layouts come from a protocol file.
+// values, answers the firmware download frames of BootLoaderTest, and answers Modbus RTU reads as
+// an electronic load. Layouts come from a protocol file.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -8,6 +9,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using BatteryStudio;
+using BootFrame = BootLoaderTest.DataFrame;
+using BootLoaderTest;
 
 namespace BmsDevice
 {
@@ -22,6 +25,14 @@ namespace BmsDevice
         private byte[] internalManufac;
         private byte[] extendPara;
         private TimeSpan clockOffset = TimeSpan.Zero;
+        private bool memoryOpen;
+        private long nextAddress = -1;
+
+        /// <summary>Packet size the download asks for.</summary>
+        public int PacketSize = 256;
+
+        /// <summary>Firmware bytes written by the download, by address.</summary>
+        public readonly SortedDictionary<uint, byte> Flash = new SortedDictionary<uint, byte>();
 
         public Device(string protocolFile)
         {
@@ -90,6 +101,12 @@ namespace BmsDevice
             int b;
             while ((b = stream.ReadByte()) >= 0)
             {
+                if (frame.Count == 0 && b == BootFrame.Head)
+                {
+                    byte[] answer = AnswerBoot(ReadBootFrame(stream));
+                    stream.Write(answer, 0, answer.Length);
+                    continue;
+                }
                 if (frame.Count == 0 && b != '~')
                     continue;
                 frame.Add((byte)b);
@@ -101,6 +118,51 @@ namespace BmsDevice
                     frame.Clear();
                 }
             }
+        }
+
+        private static byte[] ReadBootFrame(Stream stream)
+        {
+            List<byte> frame = new List<byte> { BootFrame.Head };
+            for (int n = 0; n < 5 || n < 5 + (frame[4] << 8 | frame[5]) + 3; n++)
+            {
+                int b = stream.ReadByte();
+                if (b < 0)
+                    break;
+                frame.Add((byte)b);
+            }
+            return frame.ToArray();
+        }
+
+        /// <summary>
+        /// The answer to one download frame: the packet size, open memory, each write (its address
+        /// must follow on from the last packet) and reboot.
+        /// </summary>
+        public byte[] AnswerBoot(byte[] frameBytes)
+        {
+            BootFrame request = BootFrame.Parse(frameBytes, true);
+            byte[] data = new byte[0];
+            bool ok = request.comment == "";
+            if (ok && request.CID3 == (char)FrameCID.CID3_CLEECT)
+                data = new[] { (byte)(PacketSize >> 8), (byte)PacketSize };
+            else if (ok && request.CID3 == (char)FrameCID.CID3_OPENMEMORY)
+            {
+                memoryOpen = true;
+                nextAddress = -1;
+            }
+            else if (ok && request.CID3 == (char)FrameCID.CID3_WRITEDATA)
+            {
+                ok = memoryOpen && (nextAddress < 0 || request.Address == nextAddress);
+                if (ok)
+                {
+                    for (int i = 0; i < request.Data.Length; i++)
+                        Flash[(uint)(request.Address + i)] = request.Data[i];
+                    nextAddress = request.Address + request.Data.Length;
+                }
+            }
+            else if (ok && request.CID3 == (char)FrameCID.CID3_REBOOTLSH)
+                memoryOpen = false;
+            char result = (char)(ok ? FrameCategory.INFO_RES : FrameCategory.INFO_ERROR);
+            return new BootFrame(request.CID1, request.CID2, result, data).DataFrameToByteArray();
         }
 
         /// <summary>The answer to one ASCII request.</summary>
@@ -168,6 +230,7 @@ namespace BmsDevice
                     info = MadeUp("extend_info", pack);
                     break;
                 case 79:    // ProtocolVer
+                case 0xA3:  // BootLoaderTest's reset
                 case 160:   // Adjust
                 case 162:   // ScheduleRecord
                     break;
