@@ -46,6 +46,7 @@ namespace BatteryStudio
                 Settings.Default.PacksFlag = 1;
             studioCtrl = new StudioCtrl();
             studioCtrl.ExchangeDone += StudioCtrl_ExchangeDone;
+            CreateRecordTable();
             packListBox.ItemsSource = studioCtrl.PackItemsList;
             portComboBox.ItemsSource = SerialPort.GetPortNames();
             portComboBox.Text = Settings.Default.PortName;
@@ -104,6 +105,15 @@ namespace BatteryStudio
         }
 
         /// <summary>
+        /// 实时记录表，前六列以界面文字为列名
+        /// </summary>
+        private void CreateRecordTable()
+        {
+            studioCtrl.CreateRecordTable((string)Application.Current.Resources["UINumber"], (string)Application.Current.Resources["CSDate"],
+                (string)Application.Current.Resources["UITime"], (string)Application.Current.Resources["UIMode"], (string)Application.Current.Resources["CSAlarm"]);
+        }
+
+        /// <summary>
         /// 加载协议文件并建立实时记录表
         /// </summary>
         public bool LoadProtocolFile(string path, bool showError = true)
@@ -111,8 +121,7 @@ namespace BatteryStudio
             try
             {
                 studioCtrl.LoadProtocol(path);
-                studioCtrl.CreateRecordTable((string)Application.Current.Resources["UINumber"], (string)Application.Current.Resources["CSDate"],
-                    (string)Application.Current.Resources["UITime"], (string)Application.Current.Resources["UIMode"], (string)Application.Current.Resources["CSAlarm"]);
+                CreateRecordTable();
                 Settings.Default.ProtocolFileName = path;
                 Settings.Default.Save();
                 return true;

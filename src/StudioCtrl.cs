@@ -171,7 +171,7 @@ namespace BatteryStudio
         /// <summary>
         /// 实时记录表：序号、Pack#、日期、时间、模式、告警，然后每个遥测变量一列
         /// </summary>
-        public DataTable RealRecordDataTable = new DataTable();
+        public DataTable RealRecordDataTable;
 
         /// <summary>
         /// RTN文字

@@ -185,7 +185,30 @@ namespace BmsDevice
             byte rtnCode = ASCIIDataFrame.RTN_NoneErr;
             List<byte> data = request.INFO ?? new List<byte>();
             byte pack = data.Count > 0 ? data[0] : request.Adr;
-            switch (request.CID2)
+            try
+            {
+                info = Info(request.CID2, pack, request, data);
+            }
+            catch (Exception)
+            {
+                rtnCode = ASCIIDataFrame.RTN_InvaidDataErr;
+            }
+            if (info == unknown)
+            {
+                info = null;
+                rtnCode = ASCIIDataFrame.RTN_CID2Err;
+            }
+            ParaInfo[] paraInfos = (info ?? new byte[0]).Select(v => new ParaInfo { ByteNum = 1, Value = v }).ToArray();
+            return new ASCIIDataFrame(request.VER, request.Adr, mode, rtnCode, paraInfos).ToTxdString();
+        }
+
+        private static readonly byte[] unknown = new byte[0];
+
+        /// <summary>The INFO of the answer to a command; null for none, unknown for an unknown command.</summary>
+        private byte[] Info(byte cid2, byte pack, ASCIIDataFrame request, List<byte> data)
+        {
+            byte[] info = null;
+            switch (cid2)
             {
                 case 66:    // TeleMeter: pack, mode, alarm, telemetry
                     info = MadeUp("telemeter", pack);
@@ -235,11 +258,10 @@ namespace BmsDevice
                 case 162:   // ScheduleRecord
                     break;
                 default:
-                    rtnCode = ASCIIDataFrame.RTN_CID2Err;
+                    info = unknown;
                     break;
             }
-            ParaInfo[] paraInfos = (info ?? new byte[0]).Select(v => new ParaInfo { ByteNum = 1, Value = v }).ToArray();
-            return new ASCIIDataFrame(request.VER, request.Adr, mode, rtnCode, paraInfos).ToTxdString();
+            return info;
         }
 
         private static byte[] Prepend(byte pack, byte[] data)
