@@ -86,6 +86,12 @@ namespace BatteryStudio.Tests
             return record;
         }
 
+        /// <summary>A reply frame with the RTN and INFO bytes, as Parse gives it.</summary>
+        public static ASCIIDataFrame Reply(byte rtn, params byte[] info)
+        {
+            return ASCIIDataFrame.Parse(new ASCIIDataFrame(VERClass.VER, 0, ASCIIModeEnum.None, rtn, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(info, b => new ParaInfo { ByteNum = 1, Value = b }))).ToTxdString());
+        }
+
         public void Dispose()
         {
             Ctrl.CloseLink();

@@ -7,11 +7,6 @@ namespace BatteryStudio.Tests
 {
     public class ManufacExtendReplyTests
     {
-        private static ASCIIDataFrame Reply(params byte[] info)
-        {
-            return ASCIIDataFrame.Parse(new ASCIIDataFrame(VERClass.VER, 0, ASCIIModeEnum.None, 0, info.Select(b => new ParaInfo { ByteNum = 1, Value = b }).ToArray()).ToTxdString());
-        }
-
         private static ASCIIDataFrame Request(byte cid2)
         {
             return new ASCIIDataFrame(VERClass.VER, 0, ASCIIModeEnum.None, cid2, new ParaInfo { ByteNum = 1, Value = 0 });
@@ -28,7 +23,7 @@ namespace BatteryStudio.Tests
                 new ManufacVar("Date", 2, 3, DataInfoType.Decimal)
             };
 
-            ctrl.HandleReply(Request((byte)ASCIICommandCode.ObjectManufacEqReportP), Reply(0, 3, 4, (byte)'A', (byte)'B', 32, 32, 2, 0x0A, 0xFF, 3, 26, 12, 14));
+            ctrl.HandleReply(Request((byte)ASCIICommandCode.ObjectManufacEqReportP), Link.Reply(0, 0, 3, 4, (byte)'A', (byte)'B', 32, 32, 2, 0x0A, 0xFF, 3, 26, 12, 14));
 
             Assert.Equal("AB", ctrl.ManufacVarList[0].ManufacValue);
             Assert.Equal("0A FF", ctrl.ManufacVarList[1].ManufacValue);
@@ -42,7 +37,7 @@ namespace BatteryStudio.Tests
             StudioCtrl ctrl = new StudioCtrl();
             byte[] info = new byte[] { 0, 30 }.Concat("PN-1".PadRight(10).Select(c => (byte)c)).Concat("Product X".PadRight(20).Select(c => (byte)c)).ToArray();
 
-            ctrl.HandleReply(Request(0xE1), Reply(info));
+            ctrl.HandleReply(Request(0xE1), Link.Reply(0, info));
 
             Assert.Equal("PN-1", ctrl.InternalPartNumber);
             Assert.Equal("Product X", ctrl.InternalProduct);
@@ -57,7 +52,7 @@ namespace BatteryStudio.Tests
             ExtendVar cell2 = new ExtendVar { VarDataType = DataInfoType.Decimal, VarByteIndex = 5, VarByteNum = 2, VarScale = 0.001M, VarUnit = "V" };
             ctrl.ExtendInfoDic = new Dictionary<string, List<ExtendVar>> { { "Balance", new List<ExtendVar> { state } }, { "Measurement", new List<ExtendVar> { cell1, cell2 } } };
 
-            ctrl.HandleReply(Request(250), Reply(0, 0x00, 0x03, 0x0C, 0xE4, 0x0D));
+            ctrl.HandleReply(Request(250), Link.Reply(0, 0, 0x00, 0x03, 0x0C, 0xE4, 0x0D));
 
             Assert.Equal("0x0003", (string)state.VarValue);
             Assert.Equal(3.300M, (decimal)cell1.VarValue);
@@ -76,7 +71,7 @@ namespace BatteryStudio.Tests
             ExtendVar baud = new ExtendVar { VarDataType = DataInfoType.Decimal, VarByteIndex = 4, VarByteNum = 1, VarScale = 1 };
             ctrl.ExtendParaDic = new Dictionary<BoolStringClass, List<ExtendVar>> { { heater, new List<ExtendVar> { on } }, { comm, new List<ExtendVar> { ip, baud } } };
 
-            ctrl.HandleReply(Request(0xFB), Reply(0, 0x00, 0x02, 0, 0, 1, 0xFB, 5, 192, 168, 1, 10, 3));
+            ctrl.HandleReply(Request(0xFB), Link.Reply(0, 0, 0x00, 0x02, 0, 0, 1, 0xFB, 5, 192, 168, 1, 10, 3));
 
             Assert.False(heater.BoolValue);
             Assert.True(comm.BoolValue);

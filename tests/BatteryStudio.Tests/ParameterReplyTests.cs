@@ -9,11 +9,6 @@ namespace BatteryStudio.Tests
     [Collection("Link")]
     public class ParameterReplyTests
     {
-        private static ASCIIDataFrame Reply(byte rtn, params byte[] info)
-        {
-            return ASCIIDataFrame.Parse(new ASCIIDataFrame(VERClass.VER, 0, ASCIIModeEnum.None, rtn, info.Select(b => new ParaInfo { ByteNum = 1, Value = b }).ToArray()).ToTxdString());
-        }
-
         private static StudioCtrl WithParameters(StudioCtrl ctrl)
         {
             ctrl.IntParaList = Enumerable.Range(0, 8).Select(i => new ParaIntVar { VarName = "P" + i, ParaIndex = i, VarUnit = "V", VarScale = 0.001M, VarDataType = DataInfoType.Decimal }).ToList();
@@ -39,7 +34,7 @@ namespace BatteryStudio.Tests
             StudioCtrl ctrl = WithParameters(new StudioCtrl());
             ASCIIDataFrame request = new DataFrame(VERClass.VER, ctrl.ProtocolCmd.CID2_GetAllParas, new ParaInfo { ByteNum = 1, Value = 2 });
 
-            ctrl.HandleReply(request, Reply(0, allParas));
+            ctrl.HandleReply(request, Link.Reply(0, allParas));
 
             Assert.Equal(3.650M, (decimal)ctrl.IntParaList[0].VarValue);
             Assert.Equal(14.0M, (decimal)ctrl.IntParaList[4].VarValue);
@@ -55,7 +50,7 @@ namespace BatteryStudio.Tests
         {
             StudioCtrl ctrl = new StudioCtrl();
 
-            ctrl.HandleReply(new DataFrame(VERClass.VER, ctrl.ProtocolCmd.CID2_GetTime), Reply(0, 0x07, 0xEA, 12, 14, 18, 30, 5));
+            ctrl.HandleReply(new DataFrame(VERClass.VER, ctrl.ProtocolCmd.CID2_GetTime), Link.Reply(0, 0x07, 0xEA, 12, 14, 18, 30, 5));
 
             Assert.Equal(new DateTime(2026, 12, 14, 18, 30, 5), ctrl.BoardTime);
         }

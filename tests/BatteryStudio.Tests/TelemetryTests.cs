@@ -28,18 +28,13 @@ namespace BatteryStudio.Tests
             return new ASCIIDataFrame(VERClass.VER, pack, ASCIIModeEnum.None, ctrl.ProtocolCmd.CID2_TeleMeter, new ParaInfo { ByteNum = 1, Value = pack });
         }
 
-        private static ASCIIDataFrame Reply(params byte[] info)
-        {
-            return ASCIIDataFrame.Parse(new ASCIIDataFrame(VERClass.VER, 1, ASCIIModeEnum.None, 0, info.Select(b => new ParaInfo { ByteNum = 1, Value = b }).ToArray()).ToTxdString());
-        }
-
         [Fact]
         public void ReplySetsValuesMarksThePackAndRecordsWhileRecording()
         {
             StudioCtrl ctrl = WithTelemetry(new StudioCtrl());
             ctrl.DigitReocrding = true;
 
-            ctrl.HandleReply(TeleMeter(ctrl, 1), Reply(1, 1, 0, 0x14, 0x82, 0xFF, 0x38));
+            ctrl.HandleReply(TeleMeter(ctrl, 1), Link.Reply(0, 1, 1, 0, 0x14, 0x82, 0xFF, 0x38));
 
             Assert.Equal(52.50M, (decimal)ctrl.DigitVarList[0].VarValue);
             Assert.Equal(-2.00M, (decimal)ctrl.DigitVarList[1].VarValue);
@@ -58,7 +53,7 @@ namespace BatteryStudio.Tests
         {
             StudioCtrl ctrl = WithTelemetry(new StudioCtrl());
 
-            ctrl.HandleReply(TeleMeter(ctrl, 0), Reply(0, 0, 0, 0x14, 0x82, 0, 0));
+            ctrl.HandleReply(TeleMeter(ctrl, 0), Link.Reply(0, 0, 0, 0, 0x14, 0x82, 0, 0));
 
             Assert.Equal(52.50M, (decimal)ctrl.DigitVarList[0].VarValue);
             Assert.Empty(ctrl.RealRecordDataTable.Rows);
