@@ -246,7 +246,7 @@ namespace BatteryStudio
             if (request == readParaFrame)
             {
                 readParaFrame = null;
-                if (reply != null)
+                if (!record.IsAckError)
                     Dispatcher.BeginInvoke(afterParaRead);
             }
             if (request != promptFrame || progressDialog == null)
@@ -289,7 +289,7 @@ namespace BatteryStudio
                 Comment = $"{Application.Current.Resources["CSAcquire"]}{Application.Current.Resources["CSAll"]}{Application.Current.Resources["CSParameters"]}(Pack#{studioCtrl.CurDispPackIndex})"
             };
             Window_requestSendEvent(this, new RequestSendEventArgs(readParaFrame));
-            OpenPrompt(readParaFrame.Comment, this, false);
+            OpenPrompt(readParaFrame.Comment);
         }
 
         private void ShowParaManageDialog()
