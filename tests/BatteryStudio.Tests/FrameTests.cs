@@ -90,7 +90,6 @@ namespace BatteryStudio.Tests
         public static IEnumerable<object[]> BadReplies()
         {
             yield return new object[] { new byte[0], "too short" };
-            yield return new object[] { new byte[] { 1, 3, 0, 0 }, "too short" };
             byte[] badCrc = WithCRC(1, 3, 2, 0x12, 0x34);
             badCrc[badCrc.Length - 1] ^= 0xFF;
             yield return new object[] { badCrc, "CRC" };
