@@ -229,7 +229,7 @@ namespace BmsDevice
                     info = new byte[] { (byte)(now.Year >> 8), (byte)now.Year, (byte)now.Month, (byte)now.Day, (byte)now.Hour, (byte)now.Minute, (byte)now.Second };
                     break;
                 case 78:    // SetTime
-                    clockOffset = new DateTime(request.GetIntData(0, 2), data[2], data[3], data[4], data[5], data[6]) - DateTime.Now;
+                    clockOffset = request.GetDateTime(0, 7) - DateTime.Now;
                     break;
                 case 0xE3:
                     info = Prepend(pack, manufac);
