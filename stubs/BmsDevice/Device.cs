@@ -122,15 +122,15 @@ namespace BmsDevice
 
         private static byte[] ReadBootFrame(Stream stream)
         {
-            List<byte> frame = new List<byte> { BootFrame.Head };
-            for (int n = 0; n < 5 || n < 5 + (frame[4] << 8 | frame[5]) + 3; n++)
-            {
-                int b = stream.ReadByte();
-                if (b < 0)
-                    break;
-                frame.Add((byte)b);
-            }
-            return frame.ToArray();
+            // Read in blocks: one ReadByte call per byte is too slow on a serial port for the
+            // tool's fixed wait after each download frame.
+            byte[] header = new byte[6];
+            header[0] = BootFrame.Head;
+            stream.ReadExactly(header, 1, 5);
+            byte[] frame = new byte[6 + (header[4] << 8 | header[5]) + 3];
+            header.CopyTo(frame, 0);
+            stream.ReadExactly(frame, 6, frame.Length - 6);
+            return frame;
         }
 
         /// <summary>
