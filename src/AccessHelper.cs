@@ -1,5 +1,6 @@
 using System.Data;
 using System.Data.Odbc;
+using System.IO;
 
 namespace BatteryStudio
 {
@@ -8,7 +9,19 @@ namespace BatteryStudio
     /// </summary>
     public static class AccessHelper
     {
-        public static string protocolMdbConn = Properties.Settings.Default.ProtocolDbConnection;
+        public static string protocolMdbConn = InBaseDirectory(Properties.Settings.Default.ProtocolDbConnection);
+
+        /// <summary>
+        /// 相对的数据库路径取自程序目录，而非当前目录
+        /// </summary>
+        private static string InBaseDirectory(string connStr)
+        {
+            OdbcConnectionStringBuilder builder = new OdbcConnectionStringBuilder(connStr);
+            object db;
+            if (builder.TryGetValue("Database", out db) && !Path.IsPathRooted(db.ToString()))
+                builder["Database"] = Path.Combine(CommonFun.DefaultBaseDirectory, db.ToString());
+            return builder.ConnectionString;
+        }
 
         private static OdbcCommand Command(OdbcConnection conn, string sql, OdbcParameter[] pars)
         {

@@ -97,6 +97,23 @@ namespace BatteryStudio.Tests
             Assert.Single(AccessHelper.Adapter(conn, "select * from ProtocolTable;", new OdbcParameter[0]).Rows);
             File.Delete(db);
         }
+
+        [Fact]
+        public void RelativeDatabaseIsTakenFromTheProgramFolder()
+        {
+            string cwd = Directory.GetCurrentDirectory();
+            string elsewhere = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            Directory.SetCurrentDirectory(elsewhere);
+            try
+            {
+                Assert.NotNull(AccessHelper.Adapter(AccessHelper.protocolMdbConn, "select * from ProtocolTable;", new OdbcParameter[0]));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+                Directory.Delete(elsewhere, true);
+            }
+        }
     }
 
     [Collection("Link")]
