@@ -52,8 +52,8 @@ namespace BatteryStudio
         }
 
         /// <summary>
-        /// Does nothing when no send handler is attached, so calling this from the constructor has
-        /// no effect, because handlers can only attach after construction.
+        /// Does nothing when no send handler is attached: the call in the constructor sends nothing,
+        /// and the main window reads again once it has attached its handlers.
         /// </summary>
         public void ReadAllInternalManufac(bool isShowDialog = true)
         {

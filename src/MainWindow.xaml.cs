@@ -385,6 +385,8 @@ namespace BatteryStudio
             InternalManufac window = new InternalManufac(studioCtrl) { Owner = this };
             window.requestSendEvent += Window_requestSendEvent;
             window.openPromptDialogEvent += OpenPrompt;
+            if (studioCtrl.LinkOn)
+                window.ReadAllInternalManufac(false);
             window.Show();
         }
 
