@@ -43,7 +43,7 @@ namespace BatteryStudio
             if (PswType == "admin")
             {
 
-                if (oldPasswordBox.Password == CommonFun.loginManageModel.adminPsw || RandPsw == oldPasswordBox.Password)
+                if (oldPasswordBox.Password == CommonFun.loginManageModel.adminPsw)
                 {
                     CommonFun.loginManageModel.adminPsw = newPasswordBox.Password;
                     isSuccess = true;
@@ -56,7 +56,7 @@ namespace BatteryStudio
             else
             {
                 //gryoMode psw
-                if (oldPasswordBox.Password == CommonFun.loginManageModel.gyroPsw || RandPsw == oldPasswordBox.Password)
+                if (oldPasswordBox.Password == CommonFun.loginManageModel.gyroPsw)
                 {
                     CommonFun.loginManageModel.gyroPsw = newPasswordBox.Password;
                     isSuccess = true;

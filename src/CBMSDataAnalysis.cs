@@ -204,7 +204,8 @@ namespace BatteryStudio
         private void GetData(string name, int row)
         {
             ChartValues.Clear();
-            for (int i = 0; i < row; i++)
+            // 取最后row行，即最近的记录
+            for (int i = LoadDt.Rows.Count - row; i < LoadDt.Rows.Count; i++)
             {
                 DateTime value = DateTime.Parse(LoadDt.Rows[i][(string)Application.Current.Resources["UITime"]].ToString());
                 this.ChartValues.Add(new DateTimePoint(value,

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -56,7 +57,16 @@ namespace BatteryStudio
             {
                 fi.Directory.Create();
             }
-            using (FileStream fs = new FileStream(fullPath, System.IO.FileMode.Create, System.IO.FileAccess.Write))
+            FileStream fs;
+            try
+            {
+                fs = new FileStream(fullPath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+            }
+            catch (Exception ex)
+            {
+                return ex.Message;
+            }
+            using (fs)
             {
                 using (StreamWriter sw = new StreamWriter(fs, System.Text.Encoding.UTF8))
                 {
@@ -66,7 +76,9 @@ namespace BatteryStudio
                         string colStr = "";
                         for (int i = 0; i < dt.Columns.Count; i++)
                         {
-                            colStr += dt.Columns[i].ColumnName.ToString();
+                            //列名与数据一样加引号
+                            string name = dt.Columns[i].ColumnName.ToString().Replace("\"", "\"\"");
+                            colStr += name.IndexOfAny(new char[] { ',', '"', '\t', '\r', '\n' }) >= 0 ? string.Format("\"{0}\"", name) : name;
                             if (i < dt.Columns.Count - 1)
                             {
                                 colStr += ",";
@@ -82,7 +94,7 @@ namespace BatteryStudio
                             {
                                 string str = dt.Rows[i][j].ToString();
                                 str = str.Replace("\"", "\"\"");
-                                if (str.Contains(',') || str.Contains('"') || str.Contains('\r') || str.Contains('\n'))
+                                if (str.Contains(',') || str.Contains('"') || str.Contains('\t') || str.Contains('\r') || str.Contains('\n'))
                                 {
                                     str = string.Format("\"{0}\"", str);
                                 }
@@ -139,20 +151,21 @@ namespace BatteryStudio
                     {
                         if (IsFirst == true)
                         {
-                            tableHead = strLine.Split(new Char[] { ',', '\t' });
+                            tableHead = SplitLine(strLine, sr);
                             IsFirst = false;
                             columnCount = tableHead.Length;
                             //创建列
                             for (int i = 0; i < columnCount; i++)
                             {
-                                DataColumn dc = new DataColumn(tableHead[i]);
+                                //重复的列名由DataTable自动命名
+                                DataColumn dc = new DataColumn(dt.Columns.Contains(tableHead[i]) ? null : tableHead[i]);
                                 dt.Columns.Add(dc);
                             }
 
                         }
                         else
                         {
-                            aryLine = strLine.Split(new Char[] { ',', '\t' });
+                            aryLine = SplitLine(strLine, sr);
                             DataRow dr = dt.NewRow();
                             for (int j = 0; j < columnCount; j++)
                             {
@@ -169,5 +182,49 @@ namespace BatteryStudio
 
             return dt;
 		}
+
+        /// <summary>
+        /// 按逗号或制表符拆分一行；引号内的分隔符和换行属于字段，""为一个引号
+        /// </summary>
+        /// <param name="strLine">已读取的一行</param>
+        /// <param name="sr">字段含换行时从中读取后续行</param>
+        private static string[] SplitLine(string strLine, StreamReader sr)
+        {
+            List<string> fields = new List<string>();
+            StringBuilder field = new StringBuilder();
+            bool quoted = false;
+            for (int i = 0; ; i++)
+            {
+                if (i == strLine.Length)
+                {
+                    if (!quoted || (strLine = sr.ReadLine()) == null)
+                    {
+                        break;
+                    }
+                    field.Append(Environment.NewLine);
+                    i = -1;
+                }
+                else if (quoted && strLine[i] == '"' && i + 1 < strLine.Length && strLine[i + 1] == '"')
+                {
+                    field.Append('"');
+                    i++;
+                }
+                else if (strLine[i] == '"')
+                {
+                    quoted = !quoted;
+                }
+                else if (!quoted && (strLine[i] == ',' || strLine[i] == '\t'))
+                {
+                    fields.Add(field.ToString());
+                    field.Clear();
+                }
+                else
+                {
+                    field.Append(strLine[i]);
+                }
+            }
+            fields.Add(field.ToString());
+            return fields.ToArray();
+        }
 	}
 }

@@ -573,11 +573,11 @@ namespace BatteryStudio
 			{
 				case DataInfoType.Decimal:
 					// The value is divided by the scale to recover the raw count, the inverse of
-					// ConvertFill. For example, 3.25 with a scale of 0.01 gives 325. Casting the
-					// decimal to UInt32 truncates the fraction, and a negative result or one
-					// beyond the UInt32 range throws OverflowException. Any temperature unit
-					// conversion done by ConvertFill is not undone here.
-					tmpData = (UInt32)(Convert.ToDecimal(VarValue) / VarScale);
+					// ConvertFill. For example, 3.25 with a scale of 0.01 gives 325. The cast
+					// truncates the fraction, and a negative result is sent in two's complement,
+					// e.g. -1 in 2 bytes gives FF FF. Any temperature unit conversion done by
+					// ConvertFill is not undone here.
+					tmpData = (UInt32)(Int64)(Convert.ToDecimal(VarValue) / VarScale);
 					break;
 				case DataInfoType.Hex:
 					tmpData = Convert.ToUInt32(VarValue, 16);
@@ -590,10 +590,17 @@ namespace BatteryStudio
 			}
 
 			// The encoding is big-endian to match the decode order, and the high bytes beyond the
-			// width are dropped. A 3-byte width emits nothing here, so its bytes are all zero.
+			// width are dropped.
 			if(VarByteNum == 4)
 			{
 				tmpArray.Add((byte)((tmpData >> 24) & 0xFF));
+				tmpArray.Add((byte)((tmpData >> 16) & 0xFF));
+				tmpArray.Add((byte)((tmpData >> 8) & 0xFF));
+				tmpArray.Add((byte)(tmpData & 0xFF));
+			}
+			else
+			if(VarByteNum == 3)
+			{
 				tmpArray.Add((byte)((tmpData >> 16) & 0xFF));
 				tmpArray.Add((byte)((tmpData >> 8) & 0xFF));
 				tmpArray.Add((byte)(tmpData & 0xFF));

@@ -71,9 +71,8 @@ namespace BatteryStudio
             pp.ByteNum = 1;
             pp.Value = studioCtrl.CurDispPackIndex;
             ASCIIDataFrame reqDataFrame = new ASCIIDataFrame(studioCtrl.RemoteProtocolVer, studioCtrl.CurDispPackIndex, studioCtrl.ASCIIProtocolMode, (byte)0xE1, new ParaInfo[] { pp });
-            // Only the first argument is the format string; the pack suffix fills "{0}" only if
-            // the CSAcquire resource contains that placeholder.
-            reqDataFrame.Comment = string.Format((string)Application.Current.Resources["CSAcquire"] + "内部厂商信息", "(Pack#{0})", studioCtrl.CurDispPackIndex);
+            // The pack suffix is part of the format, e.g. "...(Pack#3)".
+            reqDataFrame.Comment = string.Format((string)Application.Current.Resources["CSAcquire"] + "内部厂商信息" + "(Pack#{0})", studioCtrl.CurDispPackIndex);
             return reqDataFrame;
         }
 

@@ -131,6 +131,8 @@ namespace BatteryStudio
             catch (Exception ex)
             {
                 resultMsg = ex.Message;
+                _NetWorkClient.Dispose();
+                _NetWorkClient.NetWorkEventHandler -= TCP_NetWorkEventHandler;
                 _NetWorkClient = null;
                 return resultMsg;
             }
@@ -212,16 +214,22 @@ namespace BatteryStudio
                             // reject and re-asks.
                             NetWorkEvent1.remark = Application.Current.Resources["UINonProtocol"] as string;
                             WirteStatusLog("(" + NetWorkEvent1.localAddress + ")" + NetWorkEvent1.remark);
-                            gpc.ErrorFlag = 2;
-                            gpc.IsEnd = true;
+                            if (gpc != null)
+                            {
+                                gpc.ErrorFlag = 2;
+                                gpc.IsEnd = true;
+                            }
                         }
                     }
                     catch (Exception ex)
                     {
                         NetWorkEvent1.remark = ex.Message;
                         WirteStatusLog("(" + NetWorkEvent1.localAddress + ")" + NetWorkEvent1.remark);
-                        gpc.ErrorFlag = 2;
-                        gpc.IsEnd = true;
+                        if (gpc != null)
+                        {
+                            gpc.ErrorFlag = 2;
+                            gpc.IsEnd = true;
+                        }
                     }
                     break;
                 case ZG.NetWork.NetWorkEventType.SendData:
@@ -281,7 +289,7 @@ namespace BatteryStudio
             progress.IsIndeterminate = true;
             IsSuccess = false;
             ClearLog();
-            TransferTask = Task.Factory.StartNew((_) => { StartTransfer(cts.Token); },TaskCreationOptions.LongRunning, cts.Token);
+            TransferTask = Task.Factory.StartNew(() => { StartTransfer(cts.Token); }, cts.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
             TransferTask.ContinueWith(t => 
             {
                 // A cancelled token source cannot be reset, so a fresh one is made once the task

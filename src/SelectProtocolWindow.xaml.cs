@@ -43,24 +43,27 @@ namespace BatteryStudio
             SetCombo(partNumber);
             if (!isFactory)
             {
-                // The remote fetch runs on a worker thread; only SetCombo is marshalled back to
-                // the UI thread. An empty result leaves the local list in place.
+                // The remote fetch runs on a worker thread; the lists are updated on the UI
+                // thread, which also reads and binds them. An empty result leaves the local list
+                // in place.
                 Task.Factory.StartNew(() =>
                 {
                     var remoteList = CommonFun.GetRemoteProtocol(commun);
                     if (remoteList.Count > 0)
                     {
-                        // Only channel 0 results update the shared MainWindow list.
-                        if (commun == 0)
+                        this.Dispatcher.Invoke(new Action(() =>
                         {
-                            MainWindow.RemoteProtocolList.Clear();
-                            MainWindow.RemoteProtocolList.AddRange(remoteList);
-                        }
-                        // This list is the combo's ItemsSource and is mutated off the UI thread
-                        // before SetCombo rebinds it.
-                        partNumberList.Clear();
-                        partNumberList.AddRange(remoteList);
-                        this.Dispatcher.Invoke(new Action(() => { SetCombo(partNumber); }));
+                            // Only channel 0 results update the shared MainWindow list.
+                            if (commun == 0)
+                            {
+                                MainWindow.RemoteProtocolList.Clear();
+                                MainWindow.RemoteProtocolList.AddRange(remoteList);
+                            }
+                            // This list is the combo's ItemsSource; SetCombo rebinds it.
+                            partNumberList.Clear();
+                            partNumberList.AddRange(remoteList);
+                            SetCombo(partNumber);
+                        }));
 
                     }
 

@@ -231,7 +231,7 @@ namespace BatteryStudio
         }
 
         /// <summary>
-        /// 已登录返回true；否则输入密码：管理员密码或当日密码为管理员，gyro密码为普通登录
+        /// 已登录返回true；否则输入密码：管理员密码为管理员，gyro密码为普通登录
         /// </summary>
         public bool CheckLogin(string pswType = null)
         {
@@ -241,7 +241,7 @@ namespace BatteryStudio
                 if (dialog.ShowDialog() == true)
                 {
                     string psw = dialog.pswBox.Password;
-                    if (psw == CommonFun.loginManageModel.adminPsw || psw == CommonFun.BaseSNToPsw(DateTime.Now.ToString("yyyy-MM-dd")))
+                    if (psw == CommonFun.loginManageModel.adminPsw)
                         Login = Administor = true;
                     else if (psw == CommonFun.loginManageModel.gyroPsw)
                         Login = true;

@@ -18,14 +18,14 @@ namespace BatteryStudio
         public static Int64 QuerySystemTime()
         {
             IntPtr oldMask = GetCurrentThread();
-            UIntPtr previousMask = SetThreadAffinityMask(oldMask, (UIntPtr)0);
+            UIntPtr previousMask = SetThreadAffinityMask(oldMask, (UIntPtr)1);
 
             Int64 freq = 0;
             QueryPerformanceFrequency(out freq);
 
             Int64 curTime = 0;
             QueryPerformanceCounter(out curTime);
-            curTime = curTime * 1000000 / freq;
+            curTime = curTime / freq * 1000000 + curTime % freq * 1000000 / freq;
 
             SetThreadAffinityMask(oldMask, previousMask);
 
@@ -33,7 +33,7 @@ namespace BatteryStudio
         }
         public static void SetThreadCpu(uint cpuIndex)
         {
-            SetThreadAffinityMask(GetCurrentThread(), (UIntPtr)cpuIndex);
+            SetThreadAffinityMask(GetCurrentThread(), (UIntPtr)(1u << (int)cpuIndex));
         }
     }
 }

@@ -94,8 +94,9 @@ namespace BatteryStudio
             // Pushes a pending cell edit into VarValue first; otherwise the value before the edit
             // would be sent.
             this.adjustDataGrid.CommitEdit();
-            // The frame is built from the selected row, not from the command parameter.
-            ParaIntVar setVar = (ParaIntVar)this.adjustDataGrid.SelectedItem;
+            // The frame is built from the row whose button was pressed: the command parameter is
+            // that row's ParaIndex.
+            ParaIntVar setVar = this.adjustParaList.Find(v => v.ParaIndex == (int)e.Parameter);
             DataFrame frame = this.ReqAdjustFrame(setVar);
             // The prompt opens only when a send handler is subscribed, after the frame has been
             // handed off.

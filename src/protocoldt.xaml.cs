@@ -163,8 +163,8 @@ namespace BatteryStudio
         /// </summary>
         private void OpenButton_Click(object sender, RoutedEventArgs e)
         {
-            var pc = (ProtocolClass)this.ProtocolGrid.SelectedItem;
-            // The path comes from the selected row's protocol name.
+            var pc = (ProtocolClass)((FrameworkElement)sender).DataContext;
+            // The path comes from the protocol name of the row whose button was pressed.
             string dirPath = main_Dir + "\\" + pc.ProtocolName;
             if (!Directory.Exists(dirPath))
             {

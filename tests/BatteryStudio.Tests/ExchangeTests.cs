@@ -1,3 +1,6 @@
+using System;
+using System.Data;
+using System.IO;
 using BatteryStudio;
 using Xunit;
 
@@ -56,6 +59,40 @@ namespace BatteryStudio.Tests
                 Assert.Equal("#2600460000FDAE", record.ResponseText);
                 Assert.Equal("Format error(SOI)", record.AckInfoText);
             }
+        }
+    }
+
+    public class RecordFileTests
+    {
+        [Fact]
+        public void SavedCellsWithSeparatorsQuotesAndLineBreaksOpenInTheirColumns()
+        {
+            DataTable dt = new DataTable();
+            dt.Columns.Add("Request");
+            dt.Columns.Add("Response");
+            dt.Rows.Add("a,b \"c\"", "tab\there" + Environment.NewLine + "next");
+            dt.Rows.Add("plain", "");
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+
+            Assert.Null(CSVFileHelper.SaveCSV(dt, path));
+            DataTable opened = CSVFileHelper.OpenCSV(path);
+            File.Delete(path);
+
+            Assert.Equal(new[] { "Request", "Response" }, new[] { opened.Columns[0].ColumnName, opened.Columns[1].ColumnName });
+            Assert.Equal(2, opened.Rows.Count);
+            Assert.Equal(dt.Rows[0].ItemArray, opened.Rows[0].ItemArray);
+            Assert.Equal(dt.Rows[1].ItemArray, opened.Rows[1].ItemArray);
+        }
+
+        [Fact]
+        public void TargetHeldByAnotherWriterGivesAMessage()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+            using (new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None))
+            {
+                Assert.NotNull(CSVFileHelper.SaveCSV(new DataTable(), path));
+            }
+            File.Delete(path);
         }
     }
 }

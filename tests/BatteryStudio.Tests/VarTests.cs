@@ -15,6 +15,7 @@ namespace BatteryStudio.Tests
         {
             yield return new object[] { DataInfoType.Ascii, new byte[] { 0x41, 0x42, 0x20 }, "AB " };
             yield return new object[] { DataInfoType.Hex, new byte[] { 0x0A, 0xFF }, "0x0AFF" };
+            yield return new object[] { DataInfoType.Hex, new byte[] { 0x0A, 0x0B, 0x0C }, "0x0A0B0C" };
             yield return new object[] { DataInfoType.IP, new byte[] { 192, 168, 1, 10 }, "192.168.1.10" };
             yield return new object[] { DataInfoType.Binary, new byte[] { 0x05 }, "00000101" };
         }
@@ -65,6 +66,7 @@ namespace BatteryStudio.Tests
             temperature.UpdateValue(info, "°F");
 
             Assert.Equal(-1.0M, (decimal)current.VarValue);
+            Assert.Equal(new byte[] { 0xFF, 0xF6 }, current.GetBytesValue());
             Assert.Equal(14M, (decimal)temperature.VarValue);
         }
     }
