@@ -106,6 +106,10 @@ namespace BootLoaderTest
                 {
                     return OperatePortFailed();
                 }
+                catch (IOException)   //端口已不存在，如串口线已拔出
+                {
+                    return OperatePortFailed();
+                }
             }
             //否则为关闭事件
             else
@@ -202,6 +206,8 @@ namespace BootLoaderTest
             }
             catch
             {
+                // The path is cleared so the unread file cannot be downloaded with stale data.
+                this.fileName.Text = string.Empty;
                 MessageBox.Show(Application.Current.Resources["CSNotParameter"] as string,
                                                 Application.Current.Resources["CSError"] as string,
                                                 MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -344,8 +350,8 @@ namespace BootLoaderTest
             }
             else
             {
-                // During packet writes an empty reply is a timeout error. During the size request
-                // it just returns false so the loop can retry.
+                // During packet writes and the reboot command an empty reply is a timeout error.
+                // During the size request it just returns false so the loop can retry.
                 if (currentNum >= 0)
                 { errorDelegate(Application.Current.Resources["UIOverTimeDownLoad"] as string); }
                 return false;
@@ -426,6 +432,7 @@ namespace BootLoaderTest
                 BootThread = new Thread(delegate()
                 {
                     IsStart = true;
+                    lenMark = false;
                     DateTime start = DateTime.Now;//计时2s未获取到软件大小则提示超时
                     while (true)
                     {
@@ -447,6 +454,8 @@ namespace BootLoaderTest
                         if (IsStart == false) //取消按钮被按下，即IsStart置为false
                         { return; }
                     }
+                    if (IsStart == false) //写使能被拒绝时ErrorDispose已将IsStart置为false
+                    { return; }
 
                     int currentNum = 0;
                     while (currentNum < src.PackageCnt)
@@ -476,7 +485,7 @@ namespace BootLoaderTest
                             sendPacksReq = ExecuteComm();//执行命令
                             byte[] executeToByte = sendPacksReq.DataFrameToByteArray();
                             serialport.Write(executeToByte, 0, executeToByte.Length);
-                            ReceiveData(sendPacksReq, 100);
+                            ReceiveData(sendPacksReq, 100, currentNum);
                         }
                     }
                 });

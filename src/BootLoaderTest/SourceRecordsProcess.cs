@@ -6,7 +6,7 @@ namespace BootLoaderTest
 {
     /// <summary>
     /// Splits hex records into packets of subLen data bytes, each tagged with the flash address of
-    /// its first byte.
+    /// its first byte. An address gap ends a packet early.
     /// </summary>
     public class SourceRecordsProcess
     {
@@ -65,6 +65,19 @@ namespace BootLoaderTest
                                 {
                                     currentAdderss = (uint)(recordAna.AddressField+startAddress);
                                 }
+                            }
+                            // A record that does not follow on from the bytes already packed (an
+                            // address gap) closes the packet; the next one starts at its address.
+                            uint recordAddress = (uint)recordAna.AddressField + startAddress;
+                            if (recordAddress != currentAdderss + (uint)singlePack.PackageData.Count)
+                            {
+                                if (singlePack.PackageData.Count != 0)
+                                {
+                                    singlePack.PackInitialaddr = currentAdderss;
+                                    packList.Add(singlePack);
+                                    singlePack = new PackegeConfig();
+                                }
+                                currentAdderss = recordAddress;
                             }
                             for (int j = 0; j < recordAna.DataField.Count; j++)
                             {

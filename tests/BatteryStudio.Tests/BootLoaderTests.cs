@@ -39,6 +39,16 @@ namespace BatteryStudio.Tests
         }
 
         [Fact]
+        public void AddressGapStartsANewPacketAtTheRecordAddress()
+        {
+            SourceRecordsProcess src = Split(16, Record(0, 0x0100, Bytes(0, 8)), Record(0, 0x0200, Bytes(8, 12)));
+
+            Assert.Equal(new uint[] { 0x0100, 0x0200 }, src.packList.Select(p => p.PackInitialaddr));
+            Assert.Equal(Bytes(0, 8), src.packList[0].PackageData);
+            Assert.Equal(Bytes(8, 12), src.packList[1].PackageData);
+        }
+
+        [Fact]
         public void ExtendedAddressRecordsGiveTheBase()
         {
             SourceRecordsProcess linear = Split(32, Record(4, 0, 0x08, 0x00), Record(0, 0x0000, Bytes(0, 16)), Record(0, 0x0010, Bytes(16, 16)), Record(0, 0x0020, Bytes(32, 8)));
