@@ -135,7 +135,7 @@ namespace BmsDevice
 
         /// <summary>
         /// The answer to one download frame: the packet size, open memory, each write (its address
-        /// must follow on from the last packet) and reboot.
+        /// must lie at or after the end of the last packet, so a gap in the file is kept) and reboot.
         /// </summary>
         public byte[] AnswerBoot(byte[] frameBytes)
         {
@@ -151,7 +151,7 @@ namespace BmsDevice
             }
             else if (ok && request.CID3 == (char)FrameCID.CID3_WRITEDATA)
             {
-                ok = memoryOpen && (nextAddress < 0 || request.Address == nextAddress);
+                ok = memoryOpen && (nextAddress < 0 || request.Address >= nextAddress);
                 if (ok)
                 {
                     for (int i = 0; i < request.Data.Length; i++)
