@@ -109,7 +109,7 @@ namespace BatteryStudio {
                 port.ReadTimeout = 500;
                 port.Open();
                 
-                ASCIIDataFrame request = new ASCIIDataFrame((byte)38, (byte)0, ASCIIModeEnum.None, (byte)79, new ParaInfo[0]);
+                ASCIIDataFrame request = new ASCIIDataFrame(VERClass.VER, ADRClass.ADR, ASCIIModeEnum.None, 79, new ParaInfo[0]);
                 port.DiscardInBuffer();
                 string requestText = request.ToTxdString();
                 port.Write(requestText);
@@ -160,7 +160,7 @@ namespace BatteryStudio {
                 port.Parity = Parity.None;
                 port.Open();
                 
-                RTUDataFrame request = new RTUDataFrame(Convert.ToByte(addressTextBox.Text), (byte)3, (ushort)768, (ushort)0, new SendParaInfo[0]);
+                RTUDataFrame request = new RTUDataFrame(Convert.ToByte(addressTextBox.Text), RTUCommandClass.ReadKPCommand, 768, 0, new SendParaInfo[0]);
                 port.DiscardInBuffer();
                 byte[] requestBytes = request.GetSendByteArray();
                 port.Write(requestBytes, 0, requestBytes.Length);
