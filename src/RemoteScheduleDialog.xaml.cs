@@ -1,7 +1,5 @@
 using System;
-using System.CodeDom.Compiler;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Windows;
 using System.Windows.Markup;
 
@@ -26,37 +24,37 @@ namespace BatteryStudio
       int interval)
     {
       ParaInfo[] para = new ParaInfo[14];
-      para[0].Value = (short) 16;
-      para[0].ByteNum = (byte) 1;
-      para[1].Value = (short) startDateTime.Year;
-      para[1].ByteNum = (byte) 2;
-      para[2].Value = (short) startDateTime.Month;
-      para[2].ByteNum = (byte) 1;
-      para[3].Value = (short) startDateTime.Day;
-      para[3].ByteNum = (byte) 1;
-      para[4].Value = (short) startDateTime.Hour;
-      para[4].ByteNum = (byte) 1;
-      para[5].Value = (short) startDateTime.Minute;
-      para[5].ByteNum = (byte) 1;
-      para[6].Value = (short) startDateTime.Second;
-      para[6].ByteNum = (byte) 1;
-      para[7].Value = (short) endDateTime.Year;
-      para[7].ByteNum = (byte) 2;
-      para[8].Value = (short) endDateTime.Month;
-      para[8].ByteNum = (byte) 1;
-      para[9].Value = (short) endDateTime.Day;
-      para[9].ByteNum = (byte) 1;
-      para[10].Value = (short) endDateTime.Hour;
-      para[10].ByteNum = (byte) 1;
-      para[11].Value = (short) endDateTime.Minute;
-      para[11].ByteNum = (byte) 1;
-      para[12].Value = (short) endDateTime.Second;
-      para[12].ByteNum = (byte) 1;
-      para[13].Value = (short) interval;
-      para[13].ByteNum = (byte) 2;
+      para[0].Value = 16;
+      para[0].ByteNum = 1;
+      para[1].Value = startDateTime.Year;
+      para[1].ByteNum = 2;
+      para[2].Value = startDateTime.Month;
+      para[2].ByteNum = 1;
+      para[3].Value = startDateTime.Day;
+      para[3].ByteNum = 1;
+      para[4].Value = startDateTime.Hour;
+      para[4].ByteNum = 1;
+      para[5].Value = startDateTime.Minute;
+      para[5].ByteNum = 1;
+      para[6].Value = startDateTime.Second;
+      para[6].ByteNum = 1;
+      para[7].Value = endDateTime.Year;
+      para[7].ByteNum = 2;
+      para[8].Value = endDateTime.Month;
+      para[8].ByteNum = 1;
+      para[9].Value = endDateTime.Day;
+      para[9].ByteNum = 1;
+      para[10].Value = endDateTime.Hour;
+      para[10].ByteNum = 1;
+      para[11].Value = endDateTime.Minute;
+      para[11].ByteNum = 1;
+      para[12].Value = endDateTime.Second;
+      para[12].ByteNum = 1;
+      para[13].Value = interval;
+      para[13].ByteNum = 2;
       return new DataFrame(this.studioCtrl.RemoteProtocolVer, this.studioCtrl.ProtocolCmd.CID2_ScheduleRecord, para)
       {
-        Comment = $"{Application.Current.Resources[(object) "CSStart"]}{Application.Current.Resources[(object) "CSTimingRecord"]}"
+        Comment = $"{Application.Current.Resources["CSStart"]}{Application.Current.Resources["CSTimingRecord"]}"
       };
     }
 
@@ -64,11 +62,11 @@ namespace BatteryStudio
     {
       ParaInfo[] para = new ParaInfo[1]
       {
-        new ParaInfo { ByteNum = (byte) 1, Value = (short) 31 }
+        new ParaInfo { ByteNum = 1, Value = 31 }
       };
       return new DataFrame(this.studioCtrl.RemoteProtocolVer, this.studioCtrl.ProtocolCmd.CID2_ScheduleRecord, para)
       {
-        Comment = $"{Application.Current.Resources[(object) "CSStop"]}{Application.Current.Resources[(object) "CSTimingRecord"]}"
+        Comment = $"{Application.Current.Resources["CSStop"]}{Application.Current.Resources["CSTimingRecord"]}"
       };
     }
 
@@ -84,9 +82,9 @@ namespace BatteryStudio
     {
       string text = string.Empty;
       if (this.StartTime >= this.EndTime)
-        text = Application.Current.Resources[(object) "CSTimePrompt"] as string;
+        text = Application.Current.Resources["CSTimePrompt"] as string;
       if (this.DutySeconds <= 0)
-        text = $"{text}\n{Application.Current.Resources[(object) "CSIntervalPrompt"]}";
+        text = $"{text}\n{Application.Current.Resources["CSIntervalPrompt"]}";
       if (text == string.Empty)
       {
         DataFrame frame = this.ReqStartScheduleRecordFrame(this.StartTime, this.EndTime, this.DutySeconds);
@@ -95,7 +93,7 @@ namespace BatteryStudio
       }
       else
       {
-        MessageBox.Show(text, Application.Current.Resources[(object) "CSDataError"] as string, MessageBoxButton.OK, MessageBoxImage.Hand);
+        MessageBox.Show(text, Application.Current.Resources["CSDataError"] as string, MessageBoxButton.OK, MessageBoxImage.Hand);
       }
     }
 
