@@ -281,10 +281,10 @@ namespace BatteryStudio {
                     rtnStr = (string)Application.Current.Resources["CSNormalCommunication"];
                     break;
                 case RTN_VersionErr:
-                    rtnStr = (string)Application.Current.Resources["CSProtocolError"]; ;
+                    rtnStr = (string)Application.Current.Resources["CSProtocolError"];
                     break;
                 case RTN_CheckSumErr:
-                    rtnStr = (string)Application.Current.Resources["CSDataCheck"]; ;
+                    rtnStr = (string)Application.Current.Resources["CSDataCheck"];
                     break;
                 case RTN_LenCheckErr:
                     rtnStr =(string)Application.Current.Resources["CSLengthCheck"];

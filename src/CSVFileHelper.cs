@@ -77,7 +77,7 @@ namespace BatteryStudio
                         for (int i = 0; i < dt.Columns.Count; i++)
                         {
                             //列名与数据一样加引号
-                            string name = dt.Columns[i].ColumnName.ToString().Replace("\"", "\"\"");
+                            string name = dt.Columns[i].ColumnName.Replace("\"", "\"\"");
                             colStr += name.IndexOfAny(new char[] { ',', '"', '\t', '\r', '\n' }) >= 0 ? string.Format("\"{0}\"", name) : name;
                             if (i < dt.Columns.Count - 1)
                             {

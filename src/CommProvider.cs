@@ -17,7 +17,7 @@ namespace BatteryStudio
         /// </summary>
         private static List<CS_Define> DefineList = new List<CS_Define>();
 
-        public const char ProtocolHeader = (char)'%';
+        public const char ProtocolHeader = '%';
         public static CS_Define HS = new CS_Define(CSDefineType.headSign, 0, 1);
         public static CS_Define MT = new CS_Define(CSDefineType.modeText, 1, 1);
         public static CS_Define PI = new CS_Define(CSDefineType.partID, 2, 10);
@@ -56,24 +56,24 @@ namespace BatteryStudio
                 switch (defineModel.defineByteNum)
                 {
                     case 1:
-                        byte vulue1 = buffer[defineModel.defineIndex];
-                        if (vulue1 is T)
+                        byte value1 = buffer[defineModel.defineIndex];
+                        if (value1 is T)
                         {
-                            type = (T)(object)vulue1;
+                            type = (T)(object)value1;
                         }
                         break;
                     case 2:
-                        ushort vulue2 = BitConverter.ToUInt16(buffer, defineModel.defineIndex);
-                        if (vulue2 is T)
+                        ushort value2 = BitConverter.ToUInt16(buffer, defineModel.defineIndex);
+                        if (value2 is T)
                         {
-                            type = (T)(object)vulue2;
+                            type = (T)(object)value2;
                         }
                         break;
                     case 4:
-                        int vulue4 = BitConverter.ToInt32(buffer, defineModel.defineIndex);
-                        if (vulue4 is T)
+                        int value4 = BitConverter.ToInt32(buffer, defineModel.defineIndex);
+                        if (value4 is T)
                         {
-                            type = (T)(object)vulue4;
+                            type = (T)(object)value4;
                         }
                         break;
                 };

@@ -51,8 +51,7 @@ namespace BatteryStudio
                 multiBinding.Converter = new FlagToIsEnableConverter();
                 multiBinding.ConverterParameter = "oneTrueVisible";
                 expander.SetBinding(UserControl.VisibilityProperty, multiBinding);     
-                var t1 = new Binding("BoolValue") { Source = item.Key };
-                checkBox.SetBinding(CheckBox.IsCheckedProperty, t1);
+                checkBox.SetBinding(CheckBox.IsCheckedProperty, new Binding("BoolValue") { Source = item.Key });
                 expander.Header = checkBox;
                 DataGrid dataGrid = new DataGrid
                 {
@@ -66,10 +65,8 @@ namespace BatteryStudio
                 dataGrid.MouseDoubleClick += DataGrid_MouseDoubleClick;
                 // Value cells and the group check box are editable only while studioCtrl reports
                 // Login.
-                var t2 = new Binding("Login") { Source = studioCtrl, Converter = new ReverseConverter() };
-                dataGrid.SetBinding(DataGrid.IsReadOnlyProperty, t2);
-                var t3 = new Binding("Login") { Source = studioCtrl };
-                checkBox.SetBinding(CheckBox.IsEnabledProperty, t3);
+                dataGrid.SetBinding(DataGrid.IsReadOnlyProperty, new Binding("Login") { Source = studioCtrl, Converter = new ReverseConverter() });
+                checkBox.SetBinding(CheckBox.IsEnabledProperty, new Binding("Login") { Source = studioCtrl });
                 dataGrid.Columns.Add(new DataGridTextColumn
                 {
                     Header = (string)Application.Current.Resources["UIName"],

@@ -311,10 +311,10 @@ namespace BatteryStudio
             VarScale = Convert.ToDecimal(scaleValue);
             VarByteNum = Convert.ToInt32(dr["byte"]);
             VarByteIndex = Convert.ToInt32(dr["byteIndex"]);
-            HasSign = Convert.ToInt32(dr["hasSign"]) == 1 ? true : false;
+            HasSign = Convert.ToInt32(dr["hasSign"]) == 1;
             // The parse is case-insensitive, and an unknown datatype name throws.
             VarDataType = (DataInfoType)Enum.Parse(typeof(DataInfoType), Convert.ToString(dr["datatype"]), true);
-            IsDisplay = Convert.ToInt32(dr["isDisplay"]) == 1 ? true : false;
+            IsDisplay = Convert.ToInt32(dr["isDisplay"]) == 1;
             VarInfoType = Convert.ToString(dr["infotype"]);//信息类型：均衡控制、测量数据、电源系统
         }
 
@@ -343,14 +343,6 @@ namespace BatteryStudio
                     decimal tmp = -((~(long)rawValue + 1) & 65535);
                     rawValue = tmp;
                 }
-                else
-                {                    
-                    rawValue = (decimal)rawValue;
-                }
-            }
-            else
-            {
-                rawValue = (decimal)rawValue;
             }
             // 对数值根据比例因子进行转换
             rawValue *= VarScale;

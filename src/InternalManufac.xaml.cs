@@ -35,13 +35,13 @@ namespace BatteryStudio
         {
             // Returns null when building the frame threw; the error was already shown, so nothing
             // is sent.
-            var d = ReqSetAllInternalManufacFrame();
-            if(requestSendEvent != null && d != null)
+            var dataFrame = ReqSetAllInternalManufacFrame();
+            if(requestSendEvent != null && dataFrame != null)
             {
-                requestSendEvent(this, new RequestSendEventArgs(d));
+                requestSendEvent(this, new RequestSendEventArgs(dataFrame));
                 // Assumes a prompt handler is attached whenever a send handler is; otherwise this
                 // throws.
-                openPromptDialogEvent(d.Comment, null, false);
+                openPromptDialogEvent(dataFrame.Comment, null, false);
             }
             
         }
@@ -59,10 +59,10 @@ namespace BatteryStudio
         {
             if (requestSendEvent != null)
             {
-                var d = ReqReadAllInternalManufacFrame();
-                requestSendEvent(this, new RequestSendEventArgs(d));
+                var dataFrame = ReqReadAllInternalManufacFrame();
+                requestSendEvent(this, new RequestSendEventArgs(dataFrame));
                 if (isShowDialog)
-                    openPromptDialogEvent(d.Comment, null, false);
+                    openPromptDialogEvent(dataFrame.Comment, null, false);
             }
         }
         public ASCIIDataFrame ReqReadAllInternalManufacFrame()
@@ -70,7 +70,7 @@ namespace BatteryStudio
             ParaInfo pp;
             pp.ByteNum = 1;
             pp.Value = studioCtrl.CurDispPackIndex;
-            ASCIIDataFrame reqDataFrame = new ASCIIDataFrame(studioCtrl.RemoteProtocolVer, studioCtrl.CurDispPackIndex, studioCtrl.ASCIIProtocolMode, (byte)0xE1, new ParaInfo[] { pp });
+            ASCIIDataFrame reqDataFrame = new ASCIIDataFrame(studioCtrl.RemoteProtocolVer, studioCtrl.CurDispPackIndex, studioCtrl.ASCIIProtocolMode, 0xE1, new ParaInfo[] { pp });
             // The pack suffix is part of the format, e.g. "...(Pack#3)".
             reqDataFrame.Comment = string.Format((string)Application.Current.Resources["CSAcquire"] + "内部厂商信息" + "(Pack#{0})", studioCtrl.CurDispPackIndex);
             return reqDataFrame;
@@ -121,7 +121,7 @@ namespace BatteryStudio
                     }
                 }
 
-                ASCIIDataFrame reqDataFrame = new ASCIIDataFrame(studioCtrl.RemoteProtocolVer, studioCtrl.CurDispPackIndex, studioCtrl.ASCIIProtocolMode, (byte)0xE2, pis);
+                ASCIIDataFrame reqDataFrame = new ASCIIDataFrame(studioCtrl.RemoteProtocolVer, studioCtrl.CurDispPackIndex, studioCtrl.ASCIIProtocolMode, 0xE2, pis);
                 reqDataFrame.Comment = (string)Application.Current.Resources["CSSet"] + "内部厂商信息";
                 return reqDataFrame;
             }

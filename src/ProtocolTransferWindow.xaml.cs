@@ -156,10 +156,10 @@ namespace BatteryStudio
         /// </summary>
         private void TCP_NetWorkEventHandler(object sender, EventArgs e)
         {
-            ZG.NetWork.NetWorkEvent NetWorkEvent1 = e as ZG.NetWork.NetWorkEvent;
-            if (NetWorkEvent1 == null) return;
+            ZG.NetWork.NetWorkEvent netWorkEvent = e as ZG.NetWork.NetWorkEvent;
+            if (netWorkEvent == null) return;
 
-            switch (NetWorkEvent1.eventType)
+            switch (netWorkEvent.eventType)
             {
                 case ZG.NetWork.NetWorkEventType.Connectioned:
                     WirteStatusLog(Application.Current.Resources["UIGetConnectFromServer"] as string);
@@ -167,9 +167,9 @@ namespace BatteryStudio
                 case ZG.NetWork.NetWorkEventType.RecvData:
                     try
                     {
-                        if (CommProvider.GetValue<byte>(CSDefineType.headSign, NetWorkEvent1.commBuffer) == CSProtocolPack.headInit)
+                        if (CommProvider.GetValue<byte>(CSDefineType.headSign, netWorkEvent.commBuffer) == CSProtocolPack.headInit)
                         {
-                            ProtocolCommClass pcc = CommProvider.HandleAskReplay(NetWorkEvent1.commBuffer);
+                            ProtocolCommClass pcc = CommProvider.HandleAskReplay(netWorkEvent.commBuffer);
                             // Replies for another module's part ID are dropped, so only frames for
                             // ModualType reach gpc.
                             if (pcc.partID.Trim() != ModualType)
@@ -199,8 +199,8 @@ namespace BatteryStudio
                                     // byte 0, is only sent when there is something to transfer.
                                     if (pcc.contentLength != 0)
                                     {
-                                        List<byte> list1 = new List<byte>() { (byte)0 };
-                                        _NetWorkClient.Send(CommProvider.GetSingleText((byte)QuestionType.ReplyStatus, ModualType, list1).ToArray(), Application.Current.Resources["UIReady"] as string);
+                                        List<byte> readyStatus = new List<byte>() { 0 };
+                                        _NetWorkClient.Send(CommProvider.GetSingleText((byte)QuestionType.ReplyStatus, ModualType, readyStatus).ToArray(), Application.Current.Resources["UIReady"] as string);
                                     }
                                     break;
                                 case (byte)QuestionType.CancelAskProtocol:
@@ -212,8 +212,8 @@ namespace BatteryStudio
                             // A frame without the protocol head, or a parse failure below, ends
                             // the current attempt with ErrorFlag 2. AskProtocol then sends a
                             // reject and re-asks.
-                            NetWorkEvent1.remark = Application.Current.Resources["UINonProtocol"] as string;
-                            WirteStatusLog("(" + NetWorkEvent1.localAddress + ")" + NetWorkEvent1.remark);
+                            netWorkEvent.remark = Application.Current.Resources["UINonProtocol"] as string;
+                            WirteStatusLog("(" + netWorkEvent.localAddress + ")" + netWorkEvent.remark);
                             if (gpc != null)
                             {
                                 gpc.ErrorFlag = 2;
@@ -223,8 +223,8 @@ namespace BatteryStudio
                     }
                     catch (Exception ex)
                     {
-                        NetWorkEvent1.remark = ex.Message;
-                        WirteStatusLog("(" + NetWorkEvent1.localAddress + ")" + NetWorkEvent1.remark);
+                        netWorkEvent.remark = ex.Message;
+                        WirteStatusLog("(" + netWorkEvent.localAddress + ")" + netWorkEvent.remark);
                         if (gpc != null)
                         {
                             gpc.ErrorFlag = 2;
@@ -233,7 +233,7 @@ namespace BatteryStudio
                     }
                     break;
                 case ZG.NetWork.NetWorkEventType.SendData:
-                    WirteStatusLog(Application.Current.Resources["UISendToServer"] + NetWorkEvent1.remark);
+                    WirteStatusLog(Application.Current.Resources["UISendToServer"] + netWorkEvent.remark);
                     break;
                 case ZG.NetWork.NetWorkEventType.DisConnected:
                     WirteStatusLog(Application.Current.Resources["UIStopConnecetServer"] as string);
@@ -414,8 +414,8 @@ namespace BatteryStudio
             // A new record for every attempt, so pages from a rejected attempt never mix with new
             // ones.
             gpc = new GetProtocolClass(languageIndex);
-            List<byte> list1 = new List<byte>() { languageIndex };
-            _NetWorkClient.Send(CommProvider.GetSingleText((byte)QuestionType.AskProtocol, ModualType, list1).ToArray(), string.Format(Application.Current.Resources["UIAskProtocol"] as string, ModualType,GetLanguage(languageIndex)));
+            List<byte> language = new List<byte>() { languageIndex };
+            _NetWorkClient.Send(CommProvider.GetSingleText((byte)QuestionType.AskProtocol, ModualType, language).ToArray(), string.Format(Application.Current.Resources["UIAskProtocol"] as string, ModualType,GetLanguage(languageIndex)));
 
             DateTime timeDT = DateTime.Now;
             while (true)
@@ -428,7 +428,7 @@ namespace BatteryStudio
                 {
                     WirteStatusLog(string.Format(Application.Current.Resources["UIReceiveProtocolOverTime"] as string, GetLanguage(languageIndex)),StatusMessageRank.Warn);
                     result = 1;
-                    failNum = failNum + 1; ;
+                    failNum = failNum + 1;
                     break;
                 }
                 // IsEnd and ErrorFlag are set by the network handler, and this loop polls them
@@ -455,7 +455,7 @@ namespace BatteryStudio
                             catch (Exception ex)
                             {
                                 WirteStatusLog(Application.Current.Resources["UISaveFileFailed"] as string + ex.Message, StatusMessageRank.Warn);
-                                result = CheckEnum.Failed.GetHashCode();
+                                result = (int)CheckEnum.Failed;
                                 failNum = failNum + 1;
                             }
                             break;
@@ -476,7 +476,7 @@ namespace BatteryStudio
                             // recursing with the same counters.
                             if (reAsk == 3)
                             {
-                                failNum = failNum + 1; ;
+                                failNum = failNum + 1;
                                 result = 4;
                                 reAsk = 0;
                             }
@@ -634,8 +634,8 @@ namespace BatteryStudio
                 // with payload byte 15, and then the worker is stopped.
                 if (!IsSuccess)
                 {
-                    List<byte> list1 = new List<byte>() { 15 };
-                    _NetWorkClient.Send(CommProvider.GetSingleText((byte)QuestionType.CancelAskProtocol, ModualType, list1).ToArray(), Application.Current.Resources["UICancelAskProtocol"] as string);
+                    List<byte> cancelSign = new List<byte>() { 15 };
+                    _NetWorkClient.Send(CommProvider.GetSingleText((byte)QuestionType.CancelAskProtocol, ModualType, cancelSign).ToArray(), Application.Current.Resources["UICancelAskProtocol"] as string);
                     StopTask();
                 }
             }

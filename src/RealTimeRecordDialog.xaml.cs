@@ -250,19 +250,19 @@ namespace BatteryStudio
 
         private void saveButton_Click(object sender, RoutedEventArgs e)
         {
-            SaveFileDialog saveFileDialog1 = new SaveFileDialog();
-            saveFileDialog1.Filter = "xls files (*.xls)|*.xls|All files (*.*)|*.*";
+            SaveFileDialog saveFileDialog = new SaveFileDialog();
+            saveFileDialog.Filter = "xls files (*.xls)|*.xls|All files (*.*)|*.*";
             // The default name is the CSPacketData resource followed by a minute timestamp.
-            saveFileDialog1.FileName = String.Format((string)Application.Current.Resources["CSPacketData"] + " {0:yyyyMMdd_HHmm}", System.DateTime.Now);
+            saveFileDialog.FileName = String.Format((string)Application.Current.Resources["CSPacketData"] + " {0:yyyyMMdd_HHmm}", System.DateTime.Now);
 
-            saveFileDialog1.FilterIndex = 1;
-            saveFileDialog1.RestoreDirectory = true;
+            saveFileDialog.FilterIndex = 1;
+            saveFileDialog.RestoreDirectory = true;
 
-            if (saveFileDialog1.ShowDialog() == true)
+            if (saveFileDialog.ShowDialog() == true)
             {
                 StringBuilder strBldr = recordDataTableToCSV("\t", "\r\n");
 
-                File.WriteAllText(saveFileDialog1.FileName, strBldr.ToString(), Encoding.Default);
+                File.WriteAllText(saveFileDialog.FileName, strBldr.ToString(), Encoding.Default);
             }
 
         }

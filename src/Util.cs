@@ -17,8 +17,8 @@ namespace BatteryStudio
         private static extern IntPtr GetCurrentThread();
         public static Int64 QuerySystemTime()
         {
-            IntPtr oldMask = GetCurrentThread();
-            UIntPtr previousMask = SetThreadAffinityMask(oldMask, (UIntPtr)1);
+            IntPtr currentThread = GetCurrentThread();
+            UIntPtr previousMask = SetThreadAffinityMask(currentThread, (UIntPtr)1);
 
             Int64 freq = 0;
             QueryPerformanceFrequency(out freq);
@@ -27,7 +27,7 @@ namespace BatteryStudio
             QueryPerformanceCounter(out curTime);
             curTime = curTime / freq * 1000000 + curTime % freq * 1000000 / freq;
 
-            SetThreadAffinityMask(oldMask, previousMask);
+            SetThreadAffinityMask(currentThread, previousMask);
 
             return curTime;
         }

@@ -92,9 +92,9 @@ namespace BatteryStudio
             int result = 0;
             // Part models are matched by exact, case-sensitive text against the loaded list, not
             // the table.
-            var exitModel = protocolList.FirstOrDefault(pc => pc.ModualName == modelname);
+            var existModel = protocolList.FirstOrDefault(pc => pc.ModualName == modelname);
 
-            if (exitModel != null)
+            if (existModel != null)
             {
                 MessageBoxResult mr = MessageBox.Show(this, Application.Current.Resources["CSPartModel"] + string.Format("“{0}”", modelname) + Application.Current.Resources["UIAlready"] + "," + Application.Current.Resources["UIReplace"], Application.Current.Resources["CSPrompt"] as string, MessageBoxButton.YesNo, MessageBoxImage.Question);
                 if (mr == MessageBoxResult.Yes)

@@ -159,12 +159,10 @@ namespace BootLoaderTest
             if (type == 0x02)
             {
                 extendedAddr = extendedAddr << 4;
-                extendedAddr |= (uint)0x00000000;
             }
             else if (type == 0x04)
             {
                 extendedAddr = extendedAddr << 16;
-                extendedAddr |= (uint)0x00000000;
             }
             return extendedAddr;
         }
