@@ -55,8 +55,7 @@ namespace BatteryStudio
             OpenFileDialog ofd = new OpenFileDialog();
             if(ofd.ShowDialog() == true)
             {
-                var tmpPath = ofd.FileName;
-                LoadFile(tmpPath);
+                LoadFile(ofd.FileName);
             }
         }
 

@@ -35,7 +35,7 @@ namespace BootLoaderTest
         /// <summary>
         /// Holds the text of the last exception caught in sendAndReceive.
         /// </summary>
-        private string isError = string.Empty;
+        private string errorText = string.Empty;
         /// <summary>
         /// Set true by the download thread and false by ErrorDispose; the download loops stop when
         /// they see false, whether after a cancel or an error.
@@ -213,7 +213,7 @@ namespace BootLoaderTest
                                                 MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
         }
-        public void outputAction1(int cnt)
+        public void outputMaximum(int cnt)
         {
             // The maximum is the packet count, so Value counts packets sent.
             pragramProgressbar.Maximum = cnt;
@@ -249,12 +249,12 @@ namespace BootLoaderTest
             }
             catch (Exception e)
             {
-                isError = e.ToString();
+                errorText = e.ToString();
                 // Exceptions whose text contains this word return quietly and leave the UI alone;
                 // every other error resets the UI through ErrorDispose.
-                if (isError.Contains("线程"))
+                if (errorText.Contains("线程"))
                 { return; }
-                ErrorDispose(isError);
+                ErrorDispose(errorText);
             }
         }
 
@@ -297,7 +297,7 @@ namespace BootLoaderTest
                             // bytes.
                             SourceRecordsProcess.subLen = DataFrame.byteToInt16(rcvFrame.Data);
                             src = new SourceRecordsProcess(flashSource);
-                            Action<int> update = this.outputAction1;
+                            Action<int> update = this.outputMaximum;
                             this.Dispatcher.BeginInvoke(update, src.PackageCnt);
                         };//向从机发送后续数据的数据包
                         emptyDelegate = updateDelegate;//相当于为委托进行实例化
@@ -503,8 +503,7 @@ namespace BootLoaderTest
         private DataFrame ReqFlashDataLength()
         {
             // The request has no payload; the two data bytes of the reply give the packet size.
-            DataFrame sendStruct = new DataFrame((char)FrameCategory.CMD_GET, (char)CMDDirection.Flash, (char)FrameCID.CID3_CLEECT, new byte[] { });
-            return sendStruct;
+            return new DataFrame((char)FrameCategory.CMD_GET, (char)CMDDirection.Flash, (char)FrameCID.CID3_CLEECT, new byte[] { });
         }
 
         /// <summary>
@@ -513,8 +512,7 @@ namespace BootLoaderTest
         /// <returns></returns>
         private DataFrame ReqE2PROMDataLength()
         {
-            DataFrame sendStruct = new DataFrame((char)FrameCategory.CMD_GET, (char)CMDDirection.E2PROM, (char)FrameCID.CID3_CLEECT, new byte[] { });
-            return sendStruct;
+            return new DataFrame((char)FrameCategory.CMD_GET, (char)CMDDirection.E2PROM, (char)FrameCID.CID3_CLEECT, new byte[] { });
         }
 
 
@@ -524,8 +522,7 @@ namespace BootLoaderTest
         /// <returns></returns>
         private DataFrame ReqOpenMemoryEnable()
         {
-            DataFrame sendStruct = new DataFrame((char)FrameCategory.CMD_SET, (char)CMDDirection.Flash, (char)FrameCID.CID3_OPENMEMORY, new byte[] { });
-            return sendStruct;
+            return new DataFrame((char)FrameCategory.CMD_SET, (char)CMDDirection.Flash, (char)FrameCID.CID3_OPENMEMORY, new byte[] { });
         }
 
         /// <summary>
@@ -535,15 +532,13 @@ namespace BootLoaderTest
         /// <returns></returns>
         private DataFrame ReqWriteFlash(byte[] sendMsg)
         {
-            DataFrame sendStruct = new DataFrame((char)FrameCategory.CMD_SET, (char)CMDDirection.Flash, (char)FrameCID.CID3_WRITEDATA, sendMsg);
-            return sendStruct;
+            return new DataFrame((char)FrameCategory.CMD_SET, (char)CMDDirection.Flash, (char)FrameCID.CID3_WRITEDATA, sendMsg);
         }
         
 
         private DataFrame ReqWriteE2PROM(byte[] sendMsg)
         {
-            DataFrame sendStruct = new DataFrame((char)FrameCategory.CMD_SET, (char)CMDDirection.E2PROM, (char)FrameCID.CID3_WRITEDATA, sendMsg);
-            return sendStruct;
+            return new DataFrame((char)FrameCategory.CMD_SET, (char)CMDDirection.E2PROM, (char)FrameCID.CID3_WRITEDATA, sendMsg);
         }
 
         /// <summary>
@@ -551,8 +546,7 @@ namespace BootLoaderTest
         /// </summary>
         private DataFrame ExecuteComm()
         {
-            DataFrame sendStruct = new DataFrame((char)FrameCategory.CMD_SET, (char)CMDDirection.Flash, (char)FrameCID.CID3_REBOOTLSH, new byte[]{});
-            return sendStruct;
+            return new DataFrame((char)FrameCategory.CMD_SET, (char)CMDDirection.Flash, (char)FrameCID.CID3_REBOOTLSH, new byte[]{});
         }
 
         /// <summary>
